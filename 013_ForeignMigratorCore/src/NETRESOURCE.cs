@@ -1,0 +1,14 @@
+namespace ForeignMigratorCore
+{
+    internal struct NETRESOURCE
+    {
+        public uint dwScope;
+        public uint dwType;
+        public uint dwDisplayType;
+        public uint dwUsage;
+        public string lpLocalName;
+        public string lpRemoteName;
+        public string lpComment;
+        public string lpProvider;
+    }
+}

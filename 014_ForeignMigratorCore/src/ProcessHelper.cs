@@ -1,0 +1,56 @@
+using System;
+using System.Diagnostics;
+using ForeignMigratorCore.Logger;
+
+namespace ForeignMigratorCore
+{
+    public class ProcessHelper
+    {
+        /// <summary>
+        /// Any failure is swallowed and reported through the outputs: exitCode -1, with stdOut and
+        /// stdErr null.
+        /// </summary>
+        public static void SyncExecuteSlientCommand(string fileName, string args,
+            out int exitCode, out string stdOut, out string stdErr)
+        {
+            if (null == fileName || String.Empty == fileName)
+                throw new ArgumentException("fileName");
+
+            try
+            {
+                Process p = prepareProcess(fileName, args, true, true);
+                p.Start();
+                // Waits for exit before reading both redirected streams. Output large enough to
+                // fill a pipe buffer can block the process before it exits.
+                p.WaitForExit();
+                exitCode = p.ExitCode;
+                stdOut = p.StandardOutput.ReadToEnd();
+                stdErr = p.StandardError.ReadToEnd();
+            }
+            catch (Exception exc)
+            {
+                ForeignMigratorCore.Logger.Logger.IgnoreError(exc);
+                exitCode = -1;
+                stdErr = null;
+                stdOut = null;
+            }
+        }
+
+        private static Process prepareProcess(string fileName, string args, bool bRedirectstdout,
+              bool bRedirectstderr)
+        {
+            ProcessStartInfo startInfo = new ProcessStartInfo();
+            startInfo.FileName = fileName;
+            startInfo.Arguments = args;
+            startInfo.UseShellExecute = false;
+            startInfo.RedirectStandardOutput = bRedirectstdout;
+            startInfo.RedirectStandardError = bRedirectstderr;
+            startInfo.CreateNoWindow = true;
+
+            Process p = new Process();
+            p.StartInfo = startInfo;
+
+            return p;
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace ForeignMigratorCore
+{
+	/// <summary>
+	/// Names the place mail accounts are loaded from.
+	/// </summary>
+	public enum MailMigratorAccountLoadType
+	{
+		LoadFromLocal,
+		LoadFromRemote,
+		LoadFromZalnotor
+	}
+}
