@@ -30,27 +30,27 @@ namespace ForeignMigratorCore
 		{
 			// Messages go to the shared logger with the AdminLog level; m_textWriter is only
 			// written when formatting fails.
-			LogEngine.Add(LogLevel.AdminLog, m_textWriter, logMsg);
+			LogEngine.Add(LogLevel.Admin, m_textWriter, logMsg);
 		}
 
 		public static void AddLog(string logMsg)
 		{
-			LogEngine.Add(LogLevel.AdminLog, m_textWriter, logMsg);
+			LogEngine.Add(LogLevel.Admin, m_textWriter, logMsg);
 		}
 
 		public static void AddFormattedEntry(string logMsg, params object[] args)
 		{
-			LogEngine.Add(LogLevel.AdminLog, m_textWriter, logMsg, args);
+			LogEngine.Add(LogLevel.Admin, m_textWriter, logMsg, args);
 		}
 
 		public static void AddSeparationLine1()
 		{
-			LogEngine.AddSeparationLine1(LogLevel.AdminLog, m_textWriter);
+			LogEngine.AddSeparationLine1(LogLevel.Admin, m_textWriter);
 		}
 
 		public static void AddSeparationLine2()
 		{
-			LogEngine.AddSeparationLine2(LogLevel.AdminLog, m_textWriter);
+			LogEngine.AddSeparationLine2(LogLevel.Admin, m_textWriter);
 		}
 
 		[Obsolete("Method always return String.Empty. Use MemoryLogWriter.SelectAll()", true)]

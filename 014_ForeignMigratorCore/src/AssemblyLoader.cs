@@ -112,9 +112,8 @@ namespace ForeignMigratorCore
 				for (int i = 0; i < m_assemblies.Count; i++)
 				{
 					assembly = m_assemblies[i] as Assembly;
-					// This is a substring match on the file name, so a loaded assembly whose name
-					// is contained in the requested one can be returned for it.
-					if (assembly != null && args.Name.IndexOf(Path.GetFileNameWithoutExtension(assembly.CodeBase)) >= 0)
+					// The loaded assembly's file name must equal the requested simple name.
+					if (assembly != null && string.Compare(args.Name.Split(',')[0].Trim(), Path.GetFileNameWithoutExtension(assembly.CodeBase), true) == 0)
 					{
 						return assembly;
 					}

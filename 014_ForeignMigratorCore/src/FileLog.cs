@@ -30,27 +30,27 @@ namespace ForeignMigratorCore
 		{
 			// Messages go to the shared logger with the MainLog level; m_textWriter is only
 			// written when formatting fails.
-			LogEngine.Add(LogLevel.MainLog, m_textWriter, logMsg);
+			LogEngine.Add(LogLevel.Debug, m_textWriter, logMsg);
 		}
 
 		public static void AddLog(string logMsg)
 		{
-			LogEngine.Add(LogLevel.MainLog, m_textWriter, logMsg);
+			LogEngine.Add(LogLevel.Debug, m_textWriter, logMsg);
 		}
 
 		public static void AddFormattedEntry(string logMsg, params object[] args)
 		{
-			LogEngine.Add(LogLevel.MainLog, m_textWriter, logMsg, args);
+			LogEngine.Add(LogLevel.Debug, m_textWriter, logMsg, args);
 		}
 
 		public static void AddSeparationLine1()
 		{
-			LogEngine.AddSeparationLine1(LogLevel.MainLog, m_textWriter);
+			LogEngine.AddSeparationLine1(LogLevel.Debug, m_textWriter);
 		}
 
 		public static void AddSeparationLine2()
 		{
-			LogEngine.AddSeparationLine2(LogLevel.MainLog, m_textWriter);
+			LogEngine.AddSeparationLine2(LogLevel.Debug, m_textWriter);
 		}
 
 		[Obsolete("Method always return String.Empty. Use MemoryLogWriter.SelectAll()", true)]

@@ -9,7 +9,8 @@ namespace ForeignMigratorCore
 		/// Begin is passed when an element opens, End when it closes.
 		/// </summary>
 		Begin = 0,
-		End = 1
+		End = 1,
+		Started = Begin,
 	}
 
 	/// <summary>

@@ -192,7 +192,9 @@ namespace ForeignMigratorCore
 			Undefined	= 0,
 			Windows		= 1,
 			Unix		= 2,
-			Inplace		= 3
+			Inplace		= 3,
+			ZalnotorWin = Windows, ZalnotorLnx = Unix,
+			ST_UNKNOWN = Undefined, ST_WINDOWS = Windows, ST_LINUX_LIKE_OS = Unix, ST_LOCAL = Inplace,
 		}
 
 

@@ -50,7 +50,7 @@ namespace ForeignMigratorCore
 			{
 				int index = Address.LastIndexOf (':');
 				if (0 <= index)
-					Address = Address.Substring (0, index - 1);
+					Address = Address.Substring (0, index);
 			}
 			return Address;
 		}

@@ -11,6 +11,7 @@ namespace ForeignMigratorCore
 		Dumping,
 		Dumped,
 		Error,
+		idle = None, ready = Initialized, preparing = Dumping, done = Dumped, Success = Dumped,
 	}
 
 	/// <summary>

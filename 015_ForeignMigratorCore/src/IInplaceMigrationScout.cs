@@ -16,7 +16,8 @@ namespace ForeignMigratorCore
 	    /// bits.
 	    /// </summary>
 	    HostingPanelPlatform = 0x10,
-	    ComponentPlatform = 0x20
+	    ComponentPlatform = 0x20,
+	    IIS = ComponentPlatform,
 	}
 
 	/// <summary>

@@ -8,5 +8,7 @@ namespace ForeignMigratorCore
 	{
 		Trace = 0,
 		Admin = 1,
+		DebugLog = Trace, LogFull = Trace,
+		AdminLog = Admin, LogErrors = Admin,
 	}
 }

@@ -7,6 +7,9 @@ namespace ForeignMigratorCore
 	{
 		LoadFromLocal,
 		LoadFromRemote,
-		LoadFromZalnotor
+		LoadFromZalnotor,
+		Unknown = LoadFromLocal,
+		NativeDumpAccount = LoadFromRemote, LoadFromMigrationPlatform = LoadFromRemote,
+		ZalnotorAccount = LoadFromZalnotor,
 	}
 }

@@ -20,6 +20,7 @@ namespace ForeignMigratorCore
 		public string MailAccounts = null;
 		public string DomainInfo = null;
 		public bool MailBackupDone = false;
+		public string MailSrvProviderParams = null;
 
 		
 

@@ -11,12 +11,12 @@ namespace ForeignMigratorCore
 	[FlagsAttribute]
 	public enum MigratorManagerState
 	{
-		None = 0,
-		ScoutDeployed = 1,	// Скат задиплоен
-		PlatformSelected = 4,	// Выбрана платформа
+		UnInitialized = 0,
+		ConnectionParametersInitialized = 1,	// Скат задиплоен
+		DumpDescriptionInitialized = 4,	// Выбрана платформа
 		AccountsSelected = 8,	// Выбраны акаунты
 		IPAddressesMapped = 16,	// Выполнен маппинг IP-адресов
-		DumpCreated = 32,	// создан дамп в формате платформы
+		RemoteDumpPrepared = 32,	// создан дамп в формате платформы
 		DumpDownloaded = 64,	// дамп скопирован в локальную директорию
 		DumpNormalized = 128,	// Дамп нормализован в внутренний формат (CommonFormat)
 		DumpTransformed = 256,	// Дамп сконвертрирован в формат Zalnotor
@@ -31,9 +31,9 @@ namespace ForeignMigratorCore
 		/// The in-place flags start at 1024, above every dump flag, so they combine with them
 		/// without overlap.
 		/// </summary>
-		InplacePrepared = 1024,	// Инплейс-миграция подготовлена
-		InplaceUnInstalled = 2048,	// Инплейс-миграция деинсталлирована
-		InplaceAfterBackupDone = 4096,	// Инплейс-миграция после бекапа выполнена
+		InplaceMigrationPrepared = 1024,	// Инплейс-миграция подготовлена
+		InplaceMigrationUnInstalled = 2048,	// Инплейс-миграция деинсталлирована
+		InplaceBackupFinished = 4096,	// Инплейс-миграция после бекапа выполнена
 	}
 	
 	/// <summary>
@@ -210,5 +210,14 @@ namespace ForeignMigratorCore
 		/// Конец
 		/// </summary>
 		End,
+		/// <summary>
+		/// A prepared object is dropped before it is added.
+		/// </summary>
+		CancelPrepare,
+		// The names each engine uses for the two stages.
+		ObjectMigrationStageBeginning = Begin, Init = Begin, Starting = Begin, MIGRATION_STAGE_BEGIN = Begin,
+		Enter = Begin, Prepare = Begin, BEFORE_ADD = Begin, COLLECT_DATA = Begin, Included = Begin,
+		ObjectMigrationStageEnding = End, Complete = End, Finishing = End, MIGRATION_STAGE_END = End,
+		Exit = End, Finish = End, ADDED = End, MERGE_DATA = End, Excluded = End,
 	}
 }

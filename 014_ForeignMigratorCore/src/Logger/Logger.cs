@@ -114,6 +114,13 @@ namespace ForeignMigratorCore.Logger
 			{
 				
 			}
+			static SessionList()
+			{
+				m_sessionList=new ArrayList();
+				m_sessions=new Hashtable();
+				m_rootSessionId=Guid.NewGuid();
+				openSession(m_rootSessionId);
+			}
 			public static Session CurrentSession
 			{
 				get
@@ -164,8 +171,7 @@ namespace ForeignMigratorCore.Logger
 				return session;
 			}
 			/// <summary>
-			/// Nothing in the shown code fills these fields or opens a root session; the state they
-			/// need must already exist before first use.
+			/// The static constructor opens the root session, which is never closed.
 			/// </summary>
 			private static readonly Guid m_rootSessionId;
 			private static Guid m_currentSessionId;

@@ -136,13 +136,13 @@ namespace migrmng
                         }
                         else
                         {
-                            bool isprocmn;
+                            bool isprocmn = false;
                             int ret;
                             // For other commands the factory decides whether to relaunch. isprocmn
                             // reports whether that relaunch took over, and only then does this
                             // process return its code. Otherwise it continues without admin
                             // rights.
-                            ret = MigratorZalnotorDataManager.GetZalnotorObjectFactory().GetPsaInstance().RunAsAdmin(out isprocmn);
+                            ret = MigratorZalnotorDataManager.GetZalnotorObjectFactory().GetPsaInstance().RunAsAdmin(ref isprocmn);
                             if (isprocmn) return ret;
                         }
                     }
@@ -721,6 +721,37 @@ namespace migrmng
 
         public static void usage()
         {
+            ConsoleWriteUT8(
+                "Usage: migrmng <command> [options]\n" +
+                "Commands:\n" +
+                "  --help | -h                      print this text\n" +
+                "  --get-platforms                  list the source platforms\n" +
+                "  --get-configs                    list the saved migration configurations\n" +
+                "  --deploy-scout --host=H --login=L --password=P [--port=N] [--system-type=windows|unix|inplace] [--dontuse-wnet]\n" +
+                "  --remove-scout [--clear-files]\n" +
+                "  --get-host-info\n" +
+                "  --select-platform --platform=ID\n" +
+                "  --get-accounts\n" +
+                "  --select-accounts [--domains=a,b | --accounts=a,b | --accounts-file=F]\n" +
+                "  --get-ip-map | --set-ip-map --map-file=F\n" +
+                "  --selectclient=LOGIN\n" +
+                "  --set-migration-parameter --parameter=NAME --value=VALUE\n" +
+                "  --backup [--nodownload] | --download | --transform | --restore [--use-client=LOGIN] | --migrate [--use-client=LOGIN]\n" +
+                "  --getmigrationstate\n" +
+                "  --prepare-inplace-migration | --afterbackupsuccess | --uninstallplatform | --configure-platform-in-zalnotor\n" +
+                "  --getmaildomains [--getfrom=remote|zalnotor] | --selectmaildomains --domains=a,b\n" +
+                "  --backupmail | --restoremail | --migratemail | --stopmigratemail | --maildatafromdump\n" +
+                "  --setdbconnect --dbtype=mysql|mssql --backupaddress=A --backupdblogin=L --backupdbpwd=P\n" +
+                "        [--restoreaddress=A --restoredblogin=L --restoredbpwd=P] [--backuplogin=L --backuploginpwd=P]\n" +
+                "        [--restorelogin=L --restoreloginpwd=P] [--checkrestoreconnection] [--printerrorcode]\n" +
+                "  --getdatabases | --setdbmap --map-file=F\n" +
+                "  --backupdb [--database=NAME] | --restoredb [--databases=a,b] [--restoreaddress=A ...] | --migratedb [--databases=a,b]\n" +
+                "  --getdnsdomains | --selectdnsdomains (--domains=a,b [--secondary=c,d] | --all)\n" +
+                "  --getftpdomains | --setftpmap --map-file=F\n" +
+                "Options for every command:\n" +
+                "  --dump-directory=DIR             absolute folder of the dumps (appSetting DumpDirectory)\n" +
+                "  --dump-name=NAME                 name of the migration configuration (appSetting DumpName)\n" +
+                "  --preserve-dump                  keep the dump files after the command\n");
         }
 
         static ConnectionParameters ExtractConnectionParameters(CmdArgsParser parser)
