@@ -25,3 +25,10 @@ tree.write(f)
 PY
 }
 value software/zalnotor/installer/foreignmigrator INSTALLDIR "$ROOT/out/"
+
+# Each stand-in adds its own part (stubs/<area>/setup.part), sourced here in name order with
+# ROOT, REG and value() at hand.
+for part in "$ROOT"/stubs/*/setup.part; do
+  [ -f "$part" ] && . "$part"
+done
+true
