@@ -1,11 +1,13 @@
 using TransformSup76;
 using System;
-using ForeignMigratorEngine;
 
 namespace TransformSup80
 {
     public class Transformer80 : Transformer76
     {
+        private Version[] m_supportedZalnotorVersion;
+        private const string m_xslVersion = "80";
+
         public override string XslVersion
         {
             get

@@ -129,6 +129,13 @@ namespace CrossSysAgentSup
             }
         }
 
+        public void DeleteDirectory(string remotePath, bool recursive)
+        {
+            // The published scout (LocalAgentImpl) is also the IRemoteFileSystem that deletes its
+            // own temp dump folder.
+            ((IRemoteFileSystem)m_fileSender).DeleteDirectory(remotePath, recursive);
+        }
+
         public void Dispose()
         {
             m_connParams = null;

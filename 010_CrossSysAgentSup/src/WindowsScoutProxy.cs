@@ -40,6 +40,9 @@ namespace CrossSysAgentSup
                 // register http channel for scout remote commands
                 IDictionary properties = new Hashtable();
                 properties["port"] = 0;
+                // Mono's http client sink never closes a reply stream, so each call keeps its
+                // connection busy; the default limit of 2 would block the third call.
+                properties["clientConnectionLimit"] = int.MaxValue;
                 HttpChannel httpChannel = new HttpChannel(
                     properties,
                     new BinaryClientFormatterSinkProvider(),

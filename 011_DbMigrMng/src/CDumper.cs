@@ -237,7 +237,7 @@ namespace DbMigrMng
                 throw new Exception("Invalid file path!");
             string subpath = filePath.Substring(dumpDir.Length);
             // Example: dir C:\d\MsSQL\shop and file C:\d\MsSQL\shop\a.tgz give "a.tgz".
-            if (subpath.Length > 0 && subpath.StartsWith("\\"))
+            if (subpath.Length > 0 && (subpath.StartsWith("\\") || subpath.StartsWith("/")))
                 subpath = subpath.Substring(1);
 
             XmlNode node = m_xml.SelectNode2(m_dbnode, CDumper.XmlElement_Files);
@@ -333,7 +333,7 @@ namespace DbMigrMng
 
             // Expands 8.3 short names so the archive gets the real file name. A zero result, e.g.
             // a missing file, keeps the path as given.
-            int len = GetLongPathName(filePath, (IntPtr)0, 0);
+            int len = Environment.OSVersion.Platform == PlatformID.Win32NT ? GetLongPathName(filePath, (IntPtr)0, 0) : 0;
 
             if (len > 0)
             {
@@ -355,9 +355,8 @@ namespace DbMigrMng
             
 
             string to = Path.Combine(GetDatabaseDumpDir(), Path.GetFileName(filePath));
-            // Example: data.mdf is stored as data.tgz in the dump directory; two files with the
-            // same stem overwrite each other.
-            to = Path.ChangeExtension(to, ".tgz");
+            // Example: data.mdf is stored as data.mdf.tgz in the dump directory.
+            to = to + ".tgz";
             DbLogger.Debug(string.Format("Archive file '{0}' to '{1}'", filePath, to));
             TgzArchive tar = new TgzArchive();
             tar.CreateTgzArchiveFromSingleFile(to, filePath, false);

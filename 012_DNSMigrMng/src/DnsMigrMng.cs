@@ -443,9 +443,7 @@ namespace DNSMigrMng
 		/// <param name="ipMapping"></param>
 		public void RestoreDnsZonesFromDump(DumpDescription dumpDesc, string[] zonesName, StringDictionary ipMapping)
 		{
-			// zonesName is not forwarded; null is passed, so this overload restores every zone in
-			// the dump.
-			RestoreDnsZonesFromDump(dumpDesc, DnsMigratorConfig.DefaultRestoreProvider, null, ipMapping);
+			RestoreDnsZonesFromDump(dumpDesc, DnsMigratorConfig.DefaultRestoreProvider, zonesName, ipMapping);
 		}
 
 		/// <summary>

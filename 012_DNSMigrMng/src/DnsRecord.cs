@@ -215,8 +215,8 @@ namespace DNSMigrMng
         }
 
         /// <summary>
-        /// For every enum name except Unknown, looks up DNSMigrMng.DnsRecords.{name}Record in the
-        /// calling assembly, ignoring case. Abstract types and non-DnsRecord types are stored as
+        /// For every enum name except Unknown, looks up DNSMigrMng.DnsRecords.{name}Record in this
+        /// assembly, ignoring case. Abstract types and non-DnsRecord types are stored as
         /// null, so callers get null for them too.
         /// </summary>
         static DnsRecord()
@@ -226,7 +226,7 @@ namespace DNSMigrMng
             {
                 if (typeName != DnsRecordType.Unknown.ToString())
                 {
-                    Type recordType = Assembly.GetCallingAssembly().GetType(String.Format("DNSMigrMng.DnsRecords.{0}Record", typeName), false, true);
+                    Type recordType = typeof(DnsRecord).Assembly.GetType(String.Format("DNSMigrMng.DnsRecords.{0}Record", typeName), false, true);
                     if (recordType != null)
                     {
                         if (recordType.IsAbstract || !recordType.IsSubclassOf(typeof(DnsRecord)))

@@ -225,7 +225,7 @@ namespace ForeignMigratorCore
 			string path = getMainRestoreFile();
 			// Disabling the resolver keeps external entities and DTDs from being fetched while
 			// reading.
-			XmlTextReader reader = new XmlTextReader("file:///"+ path );
+			XmlTextReader reader = new XmlTextReader(path);
 			reader.XmlResolver = null;
 			return reader;
 		}

@@ -149,6 +149,15 @@ namespace ForeignMigratorCore
             get
             {
                 ArrayList ar = new ArrayList();
+                // No WMI off Windows: the addresses of the interfaces that are up, loopback aside.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    foreach (System.Net.NetworkInformation.NetworkInterface ni in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
+                        if (ni.OperationalStatus == System.Net.NetworkInformation.OperationalStatus.Up && ni.NetworkInterfaceType != System.Net.NetworkInformation.NetworkInterfaceType.Loopback)
+                            foreach (System.Net.NetworkInformation.UnicastIPAddressInformation address in ni.GetIPProperties().UnicastAddresses)
+                                ar.Add(address.Address.ToString());
+                    return (string [])ar.ToArray(typeof(string));
+                }
                 NetworkAdapters nas = new NetworkAdapters();
 
                 foreach (NetworkAdapter na in nas)

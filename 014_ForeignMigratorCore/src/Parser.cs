@@ -212,7 +212,7 @@ namespace ForeignMigratorCore
                 // When a delimiter is found at the start of the word, pos still advances, so the
                 // delimiter becomes a one-character word on its own. A delimiter found later is
                 // left in place to start the next read.
-                if (ParserState.Delimiter != state || pos != wordStartPos)
+                if (ParserState.Delimiter != state || pos == wordStartPos)
                     ++pos;
             }
 

@@ -167,6 +167,12 @@ namespace ForeignMigratorCore
 					string root = recursive ? inputFile : 
 						Path.GetDirectoryName (inputFile);
 					root = root.Replace ('\\', '/').TrimEnd (new char[] {'/'});
+					// Entry names are made without the current directory and the leading '/', and
+					// only a root of the same form is stripped from them.
+					string currentDir = Directory.GetCurrentDirectory ().Replace ('\\', '/');
+					if (root.StartsWith (currentDir))
+						root = root.Substring (currentDir.Length);
+					root = root.TrimStart (new char[] {'/'});
 					s_tarArchiveType.InvokeMember ("RootPath", 
 						BindingFlags.Instance | 
 						BindingFlags.Public | BindingFlags.SetProperty, 

@@ -5,7 +5,6 @@ namespace FTPMigrMng
 	using System.Xml;
 	using System.IO;
 	using ForeignMigratorCore;
-	using ForeignMigratorCore.Common;
 
 	/// <summary>
 	/// Collects domain lists from the registered providers and drives the backup of chosen domains

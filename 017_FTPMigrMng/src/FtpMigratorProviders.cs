@@ -4,7 +4,6 @@ namespace FTPMigrMng
 {
 	using ForeignMigratorCore;
 	using ForeignMigratorCore.Logger;
-	using ForeignMigratorCore.Common;
 	using System.Collections;
 	using System.Xml;
 	using System.IO;

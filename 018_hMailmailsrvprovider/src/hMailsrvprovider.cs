@@ -657,19 +657,19 @@ namespace hMailmailsrvprovider
                             }
                             if ((ord_messageflagseen >= 0) && (messages.GetInt16(ord_messageflagseen) > 0))
                             {
-                                msgflags |= CIMAP4MailMessageFlags.MessageFlagSeen;
+                                msgflags |= CIMAP4MailMessageFlags.Seen;
                             }
                             if ((ord_messageflagflagged >= 0) && (messages.GetInt16(ord_messageflagflagged) > 0))
                             {
-                                msgflags |= CIMAP4MailMessageFlags.MessageFlagFlagged;
+                                msgflags |= CIMAP4MailMessageFlags.Flagged;
                             }
                             if ((ord_messageflaganswered >= 0) && (messages.GetInt16(ord_messageflaganswered) > 0))
                             {
-                                msgflags |= CIMAP4MailMessageFlags.MessageFlagAnswered;
+                                msgflags |= CIMAP4MailMessageFlags.Answered;
                             }
                             if ((ord_messageflagdraft >= 0) && (messages.GetInt16(ord_messageflagdraft) > 0))
                             {
-                                msgflags |= CIMAP4MailMessageFlags.MessageFlagDraft;
+                                msgflags |= CIMAP4MailMessageFlags.Draft;
                             }
                             imapFlags.Add(messages.GetInt32(col_messageid), new ImapStruct(imapFolderId, msgflags));
                         }

@@ -7,8 +7,8 @@ using System.Text;
 using System.Xml;
 
 using ForeignMigratorCore;
+using Logger = ForeignMigratorCore.Logger;
 using IISMigrTool.MigrationCore.BaseCore;
-using IISMigrTool.MigrationCore.BaseCore.InfoProperties;
 using IISMigrTool.MigrationCore.ManagerCore;
 using IISMigrTool.MigrationCore.ManagerCore.WebCore;
 

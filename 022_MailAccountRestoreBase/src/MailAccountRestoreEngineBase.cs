@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
 using MailMsgMigrMng;
+using Translator = MailMsgMigrMng.Translator;
 using Microsoft.Win32;
 using ForeignMigratorCore;
 using ForeignMigratorCore.RestoreManager;

@@ -8,16 +8,16 @@ using Microsoft.Win32;
 using System.Xml;
 using ForeignMigratorCore;
 using MailMsgMigrMng;
+using Translator = MailMsgMigrMng.Translator;
 
 namespace MailEnablemailsrvprovider
 {
     public class MailEnableSrvProvider : MailSrvProvider
     {
         public MailEnableSrvProvider()
-            : base(MailSrvProviderFlags.Accounts |
-                    MailSrvProviderFlags.Messages |
-                    MailSrvProviderFlags.Groups |
-                    MailSrvProviderFlags.Lists)
+            : base(MailSrvProviderFlags.BackupAccounts | MailSrvProviderFlags.RestoreAccounts |
+                    MailSrvProviderFlags.BackupMessages | MailSrvProviderFlags.RestoreMessages |
+                    MailSrvProviderFlags.CheckAccount)
         {
             mailboxClass = Type.GetTypeFromProgID("MEAOPO.MailBox");
             postofficeClass = Type.GetTypeFromProgID("MEAOPO.Postoffice");

@@ -22,6 +22,7 @@ namespace MailMsgMigrMng
 
 		public OnRestoreMailAccountContent m_OnRestoreMailAccountContent;
 		private static ManualResetEvent m_event;
+		private const string FinishEventName = "mailmigrmngfinishevent";
 
 		static MailMigratorMng()
 		{
@@ -29,7 +30,7 @@ namespace MailMsgMigrMng
 			{
 				// Named event that another process can signal to ask for a stop; if creation
 				// fails, WantBreakProcess always returns false.
-				m_event = WinAPI.CreateManualResetEvent("mailmigrmngfinishevent", false);
+				m_event = WinAPI.CreateManualResetEvent(FinishEventName, false);
 			}
 			catch (Exception e)
 			{
@@ -209,7 +210,7 @@ namespace MailMsgMigrMng
 			// comma-joined, e.g. "a.com,b.com".
 			string info = null;
 
-			ArrayList domains = m_accountMng.GetDomainList();
+			DomainInfo[] domains = m_accountMng.GetDomainList();
 			foreach (DomainInfo domain in domains)
 			{
 				if (info != null)
@@ -418,7 +419,17 @@ namespace MailMsgMigrMng
 		public static bool WantBreakProcess()
 		{
 			// Zero timeout: polls the stop event without blocking.
-			return m_event != null && m_event.WaitOne(0, true);
+			return m_event != null && (m_event.WaitOne(0, true) || WinAPI.IsEventFileSet(FinishEventName));
+		}
+
+		/// <summary>
+		/// Asks a running backup or restore, in this or another process, to stop.
+		/// </summary>
+		public static void StopProcess()
+		{
+			if (m_event != null)
+				m_event.Set();
+			WinAPI.SetEventFile(FinishEventName);
 		}
 
 
@@ -1006,11 +1017,11 @@ namespace MailMsgMigrMng
 					m_imapProvider.LoadParameters(new string[] {"Address", "Port", "ProtocolLog", "Timeout"}, 
 						new string[] {"127.0.0.1", "143", 
 										 imapProvider.GetType().InvokeMember("LogginOn", 
-											 System.Reflection.BindingFlags.GetField, 
+											 System.Reflection.BindingFlags.GetProperty, 
 											 null, imapProvider, null).ToString(),
-										 imapProvider.GetType().InvokeMember("TimeOut", 
-											 System.Reflection.BindingFlags.GetField, 
-											 null, imapProvider, null).ToString()});
+										 ((int)imapProvider.GetType().InvokeMember("TimeOut", 
+											 System.Reflection.BindingFlags.GetProperty, 
+											 null, imapProvider, null) / 1000).ToString()});
 				}
 			}
 

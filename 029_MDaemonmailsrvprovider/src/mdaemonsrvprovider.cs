@@ -17,11 +17,10 @@ namespace MDaemonmailsrvprovider
 		private static Type m_listMemberInfo;
 
 		public MDaemonsrvprovider() :
-			base(MailSrvProviderFlags.None |
-			MailSrvProviderFlags.SupportMailLists |
-			MailSrvProviderFlags.SupportForwarding |
-			MailSrvProviderFlags.SupportMailAliases |
-			MailSrvProviderFlags.SupportQuotas)
+			base(MailSrvProviderFlags.BackupAccounts |
+			MailSrvProviderFlags.BackupMessages |
+			MailSrvProviderFlags.RestoreMessages |
+			MailSrvProviderFlags.CheckAccount)
 		{
 			// ProgIDs are resolved once per process. A type that is not registered stays null,
 			// which makes Installed return false.
@@ -553,16 +552,16 @@ namespace MDaemonmailsrvprovider
 			CIMAP4MailMessageFlags f = (CIMAP4MailMessageFlags)0;
 
 			if ((flag & 0x02) != 0)
-				f |= CIMAP4MailMessageFlags.imap4Deleted;
+				f |= CIMAP4MailMessageFlags.Deleted;
 
 			if ((flag & 0x08) != 0)
-				f |= CIMAP4MailMessageFlags.imap4Flagged;
+				f |= CIMAP4MailMessageFlags.Flagged;
 
 			if ((flag & 0x10) != 0)
-				f |= CIMAP4MailMessageFlags.imap4Answered;
+				f |= CIMAP4MailMessageFlags.Answered;
 
 			if ((flag & 0x20) != 0)
-				f |= CIMAP4MailMessageFlags.imap4Seen;
+				f |= CIMAP4MailMessageFlags.Seen;
 
 			return f;
 		}

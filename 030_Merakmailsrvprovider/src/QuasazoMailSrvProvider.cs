@@ -959,8 +959,8 @@ namespace Merakmailsrvprovider
 
 		private CIMAP4MailMessageFlags  mailMessageFlagsFromInt( int value )
 		{
-			// Only bits 2, 4, 8 and 16 are mapped, and every other bit is ignored. For example, 6
-			// gives Seen | Flagged.
+			// Only bits 2, 4 and 16 are mapped, and every other bit (8 is recent, which cannot be
+			// restored) is ignored. For example, 6 gives Seen | Flagged.
 			CIMAP4MailMessageFlags flgs = 0;
 			// read
 			if ( (value & 2 ) != 0 ) 
@@ -971,11 +971,6 @@ namespace Merakmailsrvprovider
 			if( (value & 4 ) != 0 ) 
 			{
 				flgs |= CIMAP4MailMessageFlags.Flagged;
-			}
-			// recent
-			if ( (value & 8 ) != 0 ) 
-			{
-				flgs |= CIMAP4MailMessageFlags.Recent;
 			}
 			// answered
 			if ( (value & 16 ) != 0 ) 

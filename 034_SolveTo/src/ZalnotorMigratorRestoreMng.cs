@@ -3,14 +3,13 @@ using System.Diagnostics;
 using System.Xml;
 
 using ForeignMigratorCore;
-using ForeignMigratorCore.Controller;
 using ForeignMigratorCore.RestoreManager;
 
 using System.IO;
 
 using RestoreCommon;
 
-using ForeignMigratorCore.Logger;
+using Logger = ForeignMigratorCore.Logger;
 
 
 namespace SolveTo

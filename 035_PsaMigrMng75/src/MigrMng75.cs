@@ -280,9 +280,9 @@ namespace PsaMigrMng75
                 }
             }
 
-            if ((requeredState & dumpPrepared) == dumpPrepared) {
+            if ((requeredState & dumpPrepared) != 0) {
                 if (checkForExistence) {
-                    if ((m_state & dumpPrepared) != dumpPrepared) {
+                    if ((m_state & requeredState & dumpPrepared) != (requeredState & dumpPrepared)) {
                         throw new MigratorException(PMMLocalization.GetString("ERR_DUMP_NOT_PROPERLY_PREPARED"));
                     }
                 } else {
@@ -1217,6 +1217,7 @@ namespace PsaMigrMng75
         {
             Logger.Logger.Debug("IMailMigratorCoreManger::MailStopMigrate");
             CheckMailMigratorPlatform(true);
+            MailMigratorMng.StopProcess();
         }
 
         private bool canAutoMigrateMail()
@@ -1459,9 +1460,9 @@ namespace PsaMigrMng75
 			// owerride connection paraneters
 			ZalnotorDBServerInfo server = null;
 			if (m_databaseMigratorParameters.DbType != null && m_databaseMigratorParameters.DbType.ToLower() == "mssql"){
-				server = ZalnotorDBServerInfo.FindZalnotorDBServerInfo(ZalnotorDBServerType.ZalnotorDBServerTypeMssqlNET, DatabaseMigratorParameters.ExtractAddress(m_databaseMigratorParameters.RestoreDbAddress), DatabaseMigratorParameters.ExtractPort(m_databaseMigratorParameters.RestoreDbAddress));
+				server = ZalnotorDBServerInfo.FindZalnotorDBServerInfo(ZalnotorDBServerType.MSSQL, DatabaseMigratorParameters.ExtractAddress(m_databaseMigratorParameters.RestoreDbAddress), DatabaseMigratorParameters.ExtractPort(m_databaseMigratorParameters.RestoreDbAddress));
 			}else if (m_databaseMigratorParameters.DbType != null && m_databaseMigratorParameters.DbType.ToLower() == "mysql"){
-				server = ZalnotorDBServerInfo.FindZalnotorDBServerInfo(ZalnotorDBServerType.ZalnotorDBServerTypeMYSQLNET, DatabaseMigratorParameters.ExtractAddress(m_databaseMigratorParameters.RestoreDbAddress), DatabaseMigratorParameters.ExtractPort(m_databaseMigratorParameters.RestoreDbAddress));
+				server = ZalnotorDBServerInfo.FindZalnotorDBServerInfo(ZalnotorDBServerType.MySQL, DatabaseMigratorParameters.ExtractAddress(m_databaseMigratorParameters.RestoreDbAddress), DatabaseMigratorParameters.ExtractPort(m_databaseMigratorParameters.RestoreDbAddress));
 			}else{
 				return; // no owerride
 			}
@@ -1751,16 +1752,16 @@ namespace PsaMigrMng75
 			if (m_dumpDesc.m_NativeQuickInfo != null)
 			{
 				Logger.Logger.Debug("GetDnsDomains. return cashed info");
-				return m_dumpDesc.m_NativeQuickInfo;
+				return DNSMigrMng.DnsMigrMng.DomainInfoToDnsDomainsInfo(m_dumpDesc.m_NativeQuickInfo, m_dumpDesc);
 			}
 
 			string domains = String.Empty;
 			ConnectToAgent();
 			try
 			{
-				domains = DNSMigrMng.DnsMigrMng.DomainInfoToDnsDomainsInfo(m_agent.GetQuickInfoXml(), m_dumpDesc);
+				m_dumpDesc.m_NativeQuickInfo = m_agent.GetQuickInfoXml();
 				
-				m_dumpDesc.m_NativeQuickInfo = domains;
+				domains = DNSMigrMng.DnsMigrMng.DomainInfoToDnsDomainsInfo(m_dumpDesc.m_NativeQuickInfo, m_dumpDesc);
 				m_dumpDesc.m_AccountsInfo = transformNativeQuickInfo();
 				SaveState();
 			}

@@ -12,7 +12,6 @@ using RestoreCommon;
 using ForeignMigratorCore;
 using ForeignMigratorCore.Logger;
 using ForeignMigratorCore.ZalnotorData;
-using ForeignMigratorCore.ZalnotorObject;
 
 namespace Restore76Exp
 {
@@ -232,7 +231,7 @@ namespace Restore76Exp
 			{
                 case "mssql":
 					m_existingUsersTable	= getMsSqlExistingLogins();
-                    m_msSqlUsers            = m_userDatabases.GetDBUsersList(ZalnotorDBServerType.MsSql);
+                    m_msSqlUsers            = m_userDatabases.GetDBUsersList(ZalnotorDBServerType.MSSQL);
 					dbUser.login			= fixDbUserName(dbUser.login);
 					// Adding the chosen name keeps the next FixDbUser call from picking the same
 					// login.
@@ -240,7 +239,7 @@ namespace Restore76Exp
 					break;
 				case "mysql":
 					m_existingUsersTable	= getMySqlExistingUsers();
-                    m_mySqlUsers            = m_userDatabases.GetDBUsersList(ZalnotorDBServerType.MySql);
+                    m_mySqlUsers            = m_userDatabases.GetDBUsersList(ZalnotorDBServerType.MySQL);
 					dbUser.login			= fixDbUserName(dbUser.login);
 					m_mySqlUsers.Add(dbUser.login);
 					break;

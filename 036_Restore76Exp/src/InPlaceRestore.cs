@@ -80,7 +80,8 @@ namespace Restore76Exp
 		/// <summary>
 		/// Local is a separate bit that can be combined with the other states.
 		/// </summary>
-		Local = 0x08
+		Local = 0x08,
+		NOT_INSTALLED = NotConfigured
 	}
 	#endregion
 }

@@ -6,7 +6,7 @@ using ForeignMigratorCore;
 using psabackup;
 using psaobsolete;
 using RestoreCommon;
-using ForeignMigratorCore.Logger;
+using Logger = ForeignMigratorCore.Logger;
 
 using MigrModels76;
 
@@ -17,17 +17,6 @@ namespace Restore76Exp {
 											RestoreCommon.DatabaseMigrationEngine,
 											RestoreCommon.DnsMigrationEngine,
 											RestoreCommon.FtpMigrationEngine {
-				/// <summary>
-				/// Backslashes are doubled before quotes are escaped, so the backslash added in
-				/// front of a quote is not doubled again. For example, O'Neil becomes O\'Neil and
-				/// a\b becomes a\\b. A null value is returned unchanged.
-				/// </summary>
-				private static string escapeSqlValue(string value) {
-						if (null == value)
-								return value;
-						return value.Replace("\\", "\\\\").Replace("'", "\\'");
-				}
-
 				/// <summary>
 				/// Accepts a path only if it is not null, not rooted, and has no ".." segment. Both
 				/// separators are checked, so a name or path from the backup cannot step outside

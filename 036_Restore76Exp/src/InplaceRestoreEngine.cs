@@ -7,7 +7,6 @@ using psaobsolete;
 using RestoreCommon;
 using psabackup;
 using ForeignMigratorCore.ZalnotorData;
-using ForeignMigratorCore.ZalnotorData.SoftwareInfo;
 
 namespace Restore76Exp
 {

@@ -446,7 +446,7 @@ public partial class InplaceRestoreEngine: MigrationEngine, RestoreCommon.Migrat
 	}
 
 
-	/// <summary> Registers the committed domains for DNS reconfiguration </summary>
+	/// <summary> Registers the committed domains for the mail check </summary>
 	/// <param name="commitedDomainsFileName"> </param>
 	protected virtual void invokeMchk(string commitedDomainsFileName)
 	{
@@ -458,7 +458,7 @@ public partial class InplaceRestoreEngine: MigrationEngine, RestoreCommon.Migrat
 
 		try
 		{
-			RestoreCommon.ZalnotorUtilsMonitor.Instance.RegisterDnsMng(m_transactionHelper.CommitedDomains);
+			RestoreCommon.ZalnotorUtilsMonitor.Instance.RegisterMchk(m_transactionHelper.CommitedDomains);
 		}
 		catch(Exception ex)
 		{

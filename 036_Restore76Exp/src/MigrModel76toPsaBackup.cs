@@ -418,7 +418,7 @@ namespace Restore76Exp
             return newObj;
         }
 
-        public static psabackup.sys_user SysUser(SysUser sysUser)
+        public static psabackup.sys_user SysUser(MigrModels76.SysUser sysUser)
         {
             psabackup.sys_user newObj = new psabackup.sys_user();
 

@@ -45,13 +45,13 @@ namespace Restore76Exp
 				// Only for MS SQL servers. The backup directory defaults to the constructor's
 				// backupDirectory and is replaced here with the instance's data location. A lookup
 				// failure is ignored, leaving the default.
-				if (dbServerInfo.Type.ToLower() == ZalnotorDBServerType.MsSql.ToString().ToLower())
+				if (dbServerInfo.Type.ToLower() == ZalnotorDBServerType.MSSQL.ToString().ToLower())
 				{
 					using (SqlConnection msSqlConnection = openMsSqlConnection("master"))
 					{
 						string msSqlInstanceName = MSSQLServerHelper.GetInstanceName(msSqlConnection);
-						string unused;
-						MSSQLServerHelper.GetDataLocations(msSqlInstanceName, out m_msSQLBackupDirectory, out unused);
+						string unused = null;
+						MSSQLServerHelper.GetDataLocations(msSqlInstanceName, ref m_msSQLBackupDirectory, ref unused);
 					}
 				}
 			}

@@ -101,7 +101,9 @@ namespace Restore76Exp
 			{
 				RestoringHistory.Start();
 				StringCollection domainsMigrated = Restore(clientLogin, AdminRestoringFlags.restore_nothing, dumpDesc);
-				// Throws NullReferenceException if the inner Restore failed and returned null.
+				// The inner Restore returns null when it failed (already reported): no domain restored.
+				if (domainsMigrated == null)
+					return new string[0];
 				string[] result = new string[domainsMigrated.Count];
 				domainsMigrated.CopyTo(result, 0);
 				return result;

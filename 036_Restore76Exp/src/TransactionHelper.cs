@@ -267,7 +267,7 @@ namespace Restore76Exp
 		/// </summary>
 		private void getAttachmentsDir()
 		{
-			psamaild.IMailProvider provider = MailProvider.getProvider();
+			psamaild.IMailProvider provider = MailMigrProvider.getProvider();
 			foreach (string domainName in m_domainsMailboxes.Keys)
 			{
 				StringDictionary mailBoxes = new StringDictionary();
@@ -353,7 +353,7 @@ namespace Restore76Exp
 					"Remove maillist " + mlist.m_name + "@" + mailListInfo.domain,
 					"listmng",
 					"remove " + psacommon.ExecUtils.escapeCmdArgument(mlist.m_name) + " " + psacommon.ExecUtils.escapeCmdArgument(mailListInfo.domain));
-				PSA.mailmng.IMailProvider mailProvider = MailProvider.getProvider();
+				PSA.mailmng.IMailProvider mailProvider = MailMigrProvider.getProvider();
 				if (mailProvider.hasFeature(PSA.mailmng.MailProviderFeature.ListSuspending))
 				{
 					m_env.AddExecUtilAction(

@@ -5,7 +5,6 @@ using System.Collections.Specialized;
 using System.Text;
 using System.IO;
 using System.Xml;
-using Resources;
 using ForeignMigratorCore;
 using ForeignMigratorCore.Logger;
 using psabackup;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using ForeignMigratorCore;
+using Logger = ForeignMigratorCore.Logger;
 using Restore76Exp;
 using psabackup;
 using MigrModels76;
@@ -72,8 +73,8 @@ namespace Restore82Exp
                             return false;
                         }
                         
-                        m_currentMail.m_childs.Add(descCFDSN);
-                        descCFDSN.m_parents.Add(m_currentMail);
+                        m_currentDomain.m_childs.Add(descCFDSN);
+                        descCFDSN.m_parents.Add(m_currentDomain);
                         m_currentCFDSN = descCFDSN;
                         return true;                        
                         
@@ -127,7 +128,7 @@ namespace Restore82Exp
             {
                 // The parent id is read after the data source was inserted, so it is its stored
                 // id.
-                cfDSNParam.m_cf_dsn_id = ((sa_conf)m_currentCFDSN.m_obj).m_id;
+                cfDSNParam.m_cf_dsn_id = ((cf_dsn)m_currentCFDSN.m_obj).m_id;
                 ObjectDesc descCFDSNParam = createObjectDesc(cfDSNParam);
                 if (!insert(descCFDSNParam))
                 {

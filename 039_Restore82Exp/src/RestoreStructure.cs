@@ -1,5 +1,6 @@
 using System;
 using ForeignMigratorCore;
+using Logger = ForeignMigratorCore.Logger;
 using Restore76Exp;
 using MigrModels76;
 using psabackup;

@@ -1,5 +1,6 @@
 using System.Collections;
 using ForeignMigratorCore;
+using Logger = ForeignMigratorCore.Logger;
 using RestoreCommon;
 
 namespace Restore82Exp
@@ -26,11 +27,12 @@ namespace Restore82Exp
                     return;
                 }
 
-                // Registration errors are both recorded and ignored, which makes them visible in
-                // the report without aborting.
+                // Errors are both recorded and ignored, which makes them visible in the report
+                // without aborting.
                 try
                 {
-                    ZalnotorUtilsMonitor.Instance.RegisterCFMng(domainIDs);
+                    foreach (string domainID in domainIDs)
+                        m_env.execUtil("CFMng", "--update-dsns " + psacommon.ExecUtils.escapeCmdArgument("--domain-id=" + domainID));
                 }
                 catch (System.Exception e)
                 {

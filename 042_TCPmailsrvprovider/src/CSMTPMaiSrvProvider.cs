@@ -110,7 +110,7 @@ namespace TCPmailsrvprovider
 			string sender = rfcr.From;
 			int p = sender.IndexOf('<');
 			int p1 = sender.IndexOf('>');
-			if (p >=0 && p1 <0 || p1> 0 && p <0 || p>=p1)
+			if (p >=0 && p1 <0 || p1> 0 && p <0 || p >= 0 && p>=p1)
 			{
 				sender = string.Empty;
 			}

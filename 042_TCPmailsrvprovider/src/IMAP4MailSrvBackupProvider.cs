@@ -5,6 +5,7 @@ using System.Threading;
 using System.Text;
 using System.Net.Sockets;
 using MailMsgMigrMng;
+using Translator = MailMsgMigrMng.Translator;
 using ForeignMigratorCore;
 
 namespace TCPmailsrvprovider

@@ -134,8 +134,10 @@ namespace TCPmailsrvprovider
 						break;
 					}					
 				}
-				ms.Write(buf, 0, buf.Length);				
-				count += buf.Length;		
+				// A line that begins with a dot came dot-stuffed (RFC 1939): the added dot is dropped.
+				int skip = (buf.Length > 0 && buf[0] == 0x2E) ? 1 : 0;
+				ms.Write(buf, skip, buf.Length - skip);
+				count += buf.Length - skip;
 			}	
 
 			MailLogger.Debug( string.Format("Input message Len = {0}, internal count = {1}", l, count));

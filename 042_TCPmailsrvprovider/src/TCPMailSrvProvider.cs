@@ -3,6 +3,7 @@ using ForeignMigratorCore;
 using System.Threading;
 using System.Net.Sockets;
 using MailMsgMigrMng;
+using Translator = MailMsgMigrMng.Translator;
 
 namespace TCPmailsrvprovider
 {

@@ -6,16 +6,7 @@ using System.IO;
 using ForeignMigratorCore.Logger;
 using ForeignMigratorCore;
 using MigrModels75;
-using ForeignMigratorCore.LogService;
 
-using ForeignMigratorCore.Integrity;
-using ForeignMigratorCore.LogicalOnDump;
-using ForeignMigratorEngineCore.Common.AbstractStratagies;
-using ForeignMigratorEngineCore.Common.AbstractStratagies.Interfaces;
-using ForeignMigratorEngineCore.Common.DataContainers;
-using ForeignMigratorEngineCore.Common.Loggers;
-using ForeignMigratorEngineCore.Schema;
-using ForeignMigratorEngineCore.Util;
 
 namespace TransformSup
 {

@@ -3,20 +3,10 @@ using System.Collections;
 using System.IO;
 using System.Xml;
 
-using ForeignMigratorCore.FileLogic;
 using ForeignMigratorCore;
 
-using ForeignMigratorCore.Integrity;
-using ForeignMigratorCore.LogicalOnDump;
-using ForeignMigratorCore.LogService;
-using ForeignMigratorEngineCore.Common.AbstractStratagies;
-using ForeignMigratorEngineCore.Common.AbstractStratagies.Interfaces;
-using ForeignMigratorEngineCore.Common.DataContainers;
-using ForeignMigratorEngineCore.Common.Loggers;
-using ForeignMigratorEngineCore.Schema;
 
 using ForeignMigratorCore.Logger;
-using ForeignMigratorEngineCore.Util;
 
 namespace TransformSup
 {
@@ -167,6 +157,8 @@ namespace TransformSup
 
                 case "subdomain_cgi_bin":
                     return "cgi-bin";
+                case "subdomain_error_docs":
+                    return "error_docs";
                 case "subdomain_httpdocs":
                     return "httpdocs";
                 case "subdomain_httpsdocs":

@@ -4,7 +4,6 @@ using ForeignMigratorCore.Logger;
 using System.IO;
 using System.Xml.Xsl;
 using System.Xml.XPath;
-using RemoteDiag;
 
 namespace TransformSup
 {

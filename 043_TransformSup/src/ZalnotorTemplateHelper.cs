@@ -81,6 +81,49 @@ namespace TransformSup
 		private readonly DateTime m_dateBeginning;
 		#endregion
 
+		#region Constructors
+		/// <summary>
+		/// Reads the templates chosen for the selected accounts (account/@template, a client
+		/// template) and domains (domain/@template, a domain template) from the accounts info.
+		/// Domain templates are those of the client the dump is restored into, or the
+		/// administrator's when no such client is given.
+		/// </summary>
+		public ZalnotorTemplateHelper(DumpDescription dumpDesc)
+		{
+			if(null == dumpDesc)
+				throw new ArgumentNullException("dumpDesc");
+
+			m_dumpDesc              = dumpDesc;
+			m_zalnotorObjectFactory = MigratorZalnotorDataManager.GetZalnotorObjectFactory();
+			m_clients               = new Hashtable();
+			m_domains               = new Hashtable();
+			m_clientTemplateIPs     = new StringCollection();
+			// Expiration limits are stored in seconds from the Unix epoch.
+			m_dateBeginning         = new DateTime(1970, 1, 1);
+
+			if(null == m_dumpDesc.m_AccountsInfo)
+				return;
+
+			XmlDocument accountsInfo = new XmlDocument();
+			accountsInfo.LoadXml(m_dumpDesc.m_AccountsInfo);
+			string owner = m_dumpDesc.m_ClientAccountToRestore;
+			foreach(XmlElement account in accountsInfo.SelectNodes("accountslist/account"))
+			{
+				if(account.HasAttribute("template"))
+					m_clients[account.GetAttribute("name")] = m_zalnotorObjectFactory.CreateClientTemplate(account.GetAttribute("template"));
+
+				foreach(XmlElement domain in account.SelectNodes("domain[@template]"))
+				{
+					string template = domain.GetAttribute("template");
+					if(null == owner || string.Empty == owner)
+						m_domains[domain.GetAttribute("name")] = m_zalnotorObjectFactory.CreateDomainTemplate(template);
+					else
+						m_domains[domain.GetAttribute("name")] = m_zalnotorObjectFactory.CreateDomainTemplate(owner, template);
+				}
+			}
+		}
+		#endregion
+
 		#region Public methods
 		/// <summary>
 		/// Streams the extracted file element by element into a temporary file, merging templates,

@@ -142,7 +142,7 @@ namespace ForeignMigratorCore.Replication
                     addOption = "--routines";
                 }
 
-                this.m_commandLine = "\"" + this.m_mySqlFolderPath + "/mysqldump.exe\"";
+                this.m_commandLine = toolPath("mysqldump");
                 // Only "--database" is passed bare. Every other value goes through quoteArgument,
                 // so spaces or quotes in a password or path stay in one argument.
                 this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--password=" + UserPassword) + " " + quoteArgument("--port=" + ConnectionPort) + " "+ addOption +" --database "
@@ -150,7 +150,7 @@ namespace ForeignMigratorCore.Replication
             }
             else
             {
-                this.m_commandLine = "\"" + this.m_mySqlFolderPath + "/mysql.exe\"";
+                this.m_commandLine = toolPath("mysql");
                 // The restore gives mysql no database; the dump's own CREATE DATABASE and USE
                 // statements choose the target.
                 this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--password=" + UserPassword) + " " + quoteArgument("--port=" + ConnectionPort) +
@@ -165,6 +165,17 @@ namespace ForeignMigratorCore.Replication
         #endregion public
 
         #region private
+
+        /// <summary>
+        /// The quoted "&lt;dir&gt;/&lt;name&gt;.exe" on Windows; elsewhere the tool's plain path, which
+        /// Process.Start takes without quotes.
+        /// </summary>
+        private string toolPath(string name)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return "\"" + this.m_mySqlFolderPath + "/" + name + ".exe\"";
+            return Path.Combine(this.m_mySqlFolderPath, name);
+        }
 
         private string maskPassword(string commandArg)
         {
@@ -218,7 +229,7 @@ namespace ForeignMigratorCore.Replication
             {
                 var process = new Process();
                 var startInfo = process.StartInfo;
-                startInfo.FileName = "\"" + this.m_mySqlFolderPath + "/mysqldump.exe\"";
+                startInfo.FileName = toolPath("mysqldump");
                 startInfo.Arguments = "-V";
                 startInfo.RedirectStandardError = true;
                 startInfo.RedirectStandardOutput = true;

@@ -1,6 +1,7 @@
 using System;
 using ForeignMigratorCore;
 using IISMigrTool.Localization;
+using Translator = IISMigrTool.Localization.Translator;
 
 namespace IISMigrTool.ExceptionProcessing {
     /// <summary>

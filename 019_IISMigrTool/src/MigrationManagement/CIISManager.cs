@@ -25,6 +25,7 @@ using IISMigrTool.MigrationCore.ManagerCore.WebCore.WebVirtualDirs;
 using IISMigrTool.MigrationCore.ManagerCore.WebCore.DummyVirtualDir;
 
 using Microsoft.Win32;
+using Translator = IISMigrTool.Localization.Translator;
 
 namespace IISMigrTool.MigrationManagement
 {
@@ -113,7 +114,8 @@ namespace IISMigrTool.MigrationManagement
         
         public void SetDefaultProvider()
         {
-            m_currentProvider = m_providerMng.GetDefaultProvider();    
+            // Not on Windows: the metabase file stand-in (stubs/iis).
+            m_currentProvider = Environment.OSVersion.Platform == PlatformID.Unix ? getIISProvider() : m_providerMng.GetDefaultProvider();    
         }
 
         public IISMigrTool.MigrationCore.ProviderCore.IISProvider GetCurrentProvider()
@@ -164,6 +166,8 @@ namespace IISMigrTool.MigrationManagement
         /// </summary>
         private IISMigrTool.MigrationCore.ProviderCore.IISProvider getIISProvider()
         {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                return new IISMigrTool.MetabaseProviders.MetaBaseFileProvider();
             OSVersion osVer = getOSVersion();
             Logger.Debug("getOSVersion: "+ osVer);
 
@@ -301,7 +305,7 @@ namespace IISMigrTool.MigrationManagement
                     try
                     {
                         IISWebServer server = (IISWebServer)(webDomains[domains[i].ToLower()]);
-                        string path = server.Path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+                        string path = server.Path.Replace('/', '\\');
                         // A site whose metabase path ends in "\1" is treated as the server's
                         // default site and is never stopped or deleted. The continue also skips
                         // the FTP check and the not-found error for this name.
@@ -338,7 +342,7 @@ namespace IISMigrTool.MigrationManagement
                     try
                     {
                         IISFtpServer server = (IISFtpServer)(ftpDomains[domains[i].ToLower()]);
-                        string path = server.Path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+                        string path = server.Path.Replace('/', '\\');
                         // When the default FTP site matches, the continue skips the not-found
                         // report for this domain, even if a web site was already handled.
                         if (path.EndsWith("\\1") || path.EndsWith("\\1\\"))
@@ -485,6 +489,10 @@ namespace IISMigrTool.MigrationManagement
             {
                 Msc.HandleException(ex, false, true);
             }
+            // Folders this system lacks (null or empty, as WINDIR off Windows) exclude nothing.
+            for (int i = systemPaths.Count - 1; i >= 0; i--)
+                if (systemPaths[i] == null || systemPaths[i].ToString() == String.Empty)
+                    systemPaths.RemoveAt(i);
             // The excluded paths are upper-cased and normalised to the platform separator so they
             // compare with the candidate path, which gets the same treatment below.
             for (int i = 0; i < systemPaths.Count; i++)

@@ -873,6 +873,8 @@ namespace migrmng
                 ver = MigratorConfig.DefaultZalnotorVersion;
 
             IMigratorCoreManager migrMng = MigratorConfigsManager.GetMigratorManager(MigratorConfig.DumpName, ver);
+            // No manager for the detected version (the panel is newer): the 7.5 manager serves it.
+            if (migrMng == null) migrMng = MigratorConfigsManager.GetMigratorManager(MigratorConfig.DumpName, new Version(7, 5));
             if (migrMng == null) throw new Exception("Unable to obtain migration manager for corresponding Zalnotor version.");
             return migrMng;
         }
@@ -893,8 +895,7 @@ namespace migrmng
             IMigratorCoreManager migrMng = GetMigrationManager();
             migrMng.RemoveScout();
 
-            // Deletes the config named "Main" whatever --dump-name is set to.
-            if (clearFiles) MigratorConfigsManager.DeleteConfig("Main");
+            if (clearFiles) MigratorConfigsManager.DeleteConfig(MigratorConfig.DumpName);
         }
 
         public static string GetHostInfo()

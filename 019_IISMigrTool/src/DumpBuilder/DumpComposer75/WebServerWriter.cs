@@ -749,7 +749,7 @@ namespace IISMigrTool.DumpBuilder.DumpComposer75
 				throw new ArgumentNullException("iisWebServer");
 			}
 
-			string[] ipAddresses = m_ipInfoComposer.GetIpFromWebServer(iisWebServer);
+			System.Collections.ArrayList ipAddresses = m_ipInfoComposer.GetIpFromWebServer(iisWebServer);
 
 			foreach (string ipAddress in ipAddresses)
 			{

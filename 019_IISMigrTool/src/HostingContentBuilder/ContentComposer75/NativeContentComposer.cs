@@ -17,6 +17,7 @@ using IISMigrTool.MigrationCore.ManagerCore.WebCore.DummyVirtualDir;
 using IISMigrTool.MigrationCore.ManagerCore.WebCore.WebDirectory;
 using IISMigrTool.MigrationCore.ManagerCore.WebCore.WebServers;
 using IISMigrTool.MigrationCore.ManagerCore.WebCore.WebVirtualDirs;
+using Translator = IISMigrTool.Localization.Translator;
 
 namespace IISMigrTool.HostingContentBuilder.ContentComposer75
 {
@@ -242,7 +243,7 @@ namespace IISMigrTool.HostingContentBuilder.ContentComposer75
 				m_writer.WriteStartElement("domain");
 				m_writer.WriteAttributeString("name", m_currentDomainName);
 				m_writer.WriteAttributeString("root_dir", m_currentDomainName);
-				string domainHttpDocsFullName = Path.Combine(domainDstDir, "root");
+				string domainHttpDocsFullName = Path.Combine(domainDstDir, iisWebVirtualDir.Name);
 				m_writer.WriteElementString("domain_httpdocs", 
 					FileUtils.ReletivePath(m_domainsContentRootDir, domainHttpDocsFullName));
 				m_currentDomainCustomErrorsDir = Path.Combine(domainDstDir, c_customErrors);
@@ -399,7 +400,7 @@ namespace IISMigrTool.HostingContentBuilder.ContentComposer75
                 m_writer.WriteAttributeString("name", shortSubdomainName);
                 string subdomainDirName = Path.Combine(domainContentDir, subdomainName);
                 m_writer.WriteElementString("subdomain_httpdocs", 
-                    Path.Combine(FileUtils.ReletivePath(m_domainsContentRootDir, subdomainDirName), "root"));
+                    Path.Combine(FileUtils.ReletivePath(m_domainsContentRootDir, subdomainDirName), iisWebVirtualDir.Name));
                 copyVirtualDir(iisWebVirtualDir, subdomainDirName);
             }
             finally

@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 
 using IISMigrTool.MigrationCore.BaseCore;
+using IISMigrTool.MigrationCore.ProviderCore;
 using IISMigrTool.ExceptionProcessing;
 
 namespace IISMigrTool.MigrationManagement.BaseObjects

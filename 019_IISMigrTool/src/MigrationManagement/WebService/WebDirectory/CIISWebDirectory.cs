@@ -245,7 +245,7 @@ namespace IISMigrTool.MigrationManagement.WebService.WebDirectory
 						smValue = (string)GetPropertyValue(m_scriptMaps, i);
 						string processor = this.getScriptProcessor(smValue);
 						
-						if (Path.GetFileName(processor) != "aspnet_isapi.dll")
+						if (System.IO.Path.GetFileName(processor) != "aspnet_isapi.dll")
 						{
 							continue;
 						}

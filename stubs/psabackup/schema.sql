@@ -1,0 +1,714 @@
+-- Tables of the panel database stand-in that the restore (psabackup rows) writes.
+-- Loaded by stubs/psabackup/setup.part after stubs/panel/setup.part; safe to load again.
+CREATE TABLE IF NOT EXISTS `accounts` (
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `password` TEXT NULL,
+  `type` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `accounts` ADD COLUMN IF NOT EXISTS `password` TEXT NULL;
+ALTER TABLE `accounts` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `anon_ftp` (
+  `bandwidth` TEXT NULL,
+  `display_login` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `incoming` TEXT NULL,
+  `incoming_readable` TEXT NULL,
+  `incoming_subdirs` TEXT NULL,
+  `login_text` TEXT NULL,
+  `max_conn` TEXT NULL,
+  `quota` TEXT NULL,
+  `status` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `bandwidth` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `display_login` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `incoming` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `incoming_readable` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `incoming_subdirs` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `login_text` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `max_conn` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `quota` TEXT NULL;
+ALTER TABLE `anon_ftp` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `Cards` (
+  `address` TEXT NULL,
+  `city` TEXT NULL,
+  `companyName` TEXT NULL,
+  `country` TEXT NULL,
+  `email` TEXT NULL,
+  `fax` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `personalName` TEXT NULL,
+  `phone` TEXT NULL,
+  `state` TEXT NULL,
+  `zip` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `address` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `city` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `companyName` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `country` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `email` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `fax` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `personalName` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `phone` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `state` TEXT NULL;
+ALTER TABLE `Cards` ADD COLUMN IF NOT EXISTS `zip` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `certificates` (
+  `ca_cert` TEXT NULL,
+  `ca_file` TEXT NULL,
+  `cert` TEXT NULL,
+  `cert_file` TEXT NULL,
+  `csr` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` TEXT NULL,
+  `pvt_key` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `ca_cert` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `ca_file` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `cert` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `cert_file` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `csr` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `certificates` ADD COLUMN IF NOT EXISTS `pvt_key` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `cf_dsn` (
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `description` TEXT NULL,
+  `domain_id` TEXT NULL,
+  `driver_name` TEXT NULL,
+  `dsn_name` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `cf_dsn` ADD COLUMN IF NOT EXISTS `description` TEXT NULL;
+ALTER TABLE `cf_dsn` ADD COLUMN IF NOT EXISTS `domain_id` TEXT NULL;
+ALTER TABLE `cf_dsn` ADD COLUMN IF NOT EXISTS `driver_name` TEXT NULL;
+ALTER TABLE `cf_dsn` ADD COLUMN IF NOT EXISTS `dsn_name` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `cf_dsn_params` (
+  `cf_dsn_id` TEXT NULL,
+  `name` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `cf_dsn_params` ADD COLUMN IF NOT EXISTS `cf_dsn_id` TEXT NULL;
+ALTER TABLE `cf_dsn_params` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `cf_dsn_params` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `cl_param` (
+  `cl_id` TEXT NULL,
+  `param` TEXT NULL,
+  `val` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `cl_param` ADD COLUMN IF NOT EXISTS `cl_id` TEXT NULL;
+ALTER TABLE `cl_param` ADD COLUMN IF NOT EXISTS `param` TEXT NULL;
+ALTER TABLE `cl_param` ADD COLUMN IF NOT EXISTS `val` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `clients` (
+  `address` TEXT NULL,
+  `city` TEXT NULL,
+  `cname` TEXT NULL,
+  `country` TEXT NULL,
+  `cr_date` TEXT NULL,
+  `email` TEXT NULL,
+  `fax` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `limits_id` TEXT NULL,
+  `locale` TEXT NULL,
+  `login` TEXT NULL,
+  `passwd` TEXT NULL,
+  `pcode` TEXT NULL,
+  `perm_id` TEXT NULL,
+  `phone` TEXT NULL,
+  `pname` TEXT NULL,
+  `pool_id` TEXT NULL,
+  `state` TEXT NULL,
+  `status` TEXT NULL,
+  `tmpl_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `address` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `city` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `cname` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `country` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `cr_date` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `email` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `fax` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `limits_id` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `locale` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `login` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `passwd` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `pcode` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `perm_id` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `phone` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `pname` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `pool_id` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `state` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+ALTER TABLE `clients` ADD COLUMN IF NOT EXISTS `tmpl_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `custom_buttons` (
+  `conhelp` TEXT NULL,
+  `file` TEXT NULL,
+  `options` TEXT NULL,
+  `place` TEXT NULL,
+  `sort_key` TEXT NULL,
+  `text` TEXT NULL,
+  `url` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `conhelp` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `file` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `options` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `place` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `sort_key` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `text` TEXT NULL;
+ALTER TABLE `custom_buttons` ADD COLUMN IF NOT EXISTS `url` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `data_bases` (
+  `db_server_id` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` TEXT NULL,
+  `type` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `data_bases` ADD COLUMN IF NOT EXISTS `db_server_id` TEXT NULL;
+ALTER TABLE `data_bases` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `data_bases` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `data_bases` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `db_users` (
+  `db_id` TEXT NULL,
+  `login` TEXT NULL,
+  `passwd` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `db_users` ADD COLUMN IF NOT EXISTS `db_id` TEXT NULL;
+ALTER TABLE `db_users` ADD COLUMN IF NOT EXISTS `login` TEXT NULL;
+ALTER TABLE `db_users` ADD COLUMN IF NOT EXISTS `passwd` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `dns_recs` (
+  `displayHost` TEXT NULL,
+  `displayVal` TEXT NULL,
+  `dns_zone_id` TEXT NULL,
+  `host` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `opt` TEXT NULL,
+  `time_stamp` TEXT NULL,
+  `type` TEXT NULL,
+  `val` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `displayHost` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `displayVal` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `dns_zone_id` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `host` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `opt` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `time_stamp` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+ALTER TABLE `dns_recs` ADD COLUMN IF NOT EXISTS `val` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `dns_zone` (
+  `displayName` TEXT NULL,
+  `email` TEXT NULL,
+  `expire` TEXT NULL,
+  `expire_unit` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `minimum` TEXT NULL,
+  `minimum_unit` TEXT NULL,
+  `name` TEXT NULL,
+  `refresh` TEXT NULL,
+  `refresh_unit` TEXT NULL,
+  `retry` TEXT NULL,
+  `retry_unit` TEXT NULL,
+  `status` TEXT NULL,
+  `ttl` TEXT NULL,
+  `ttl_unit` TEXT NULL,
+  `type` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `displayName` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `email` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `expire` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `expire_unit` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `minimum` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `minimum_unit` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `refresh` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `refresh_unit` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `retry` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `retry_unit` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `ttl` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `ttl_unit` TEXT NULL;
+ALTER TABLE `dns_zone` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `dom_level_usrs` (
+  `card_id` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `passwd` TEXT NULL,
+  `state` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `dom_level_usrs` ADD COLUMN IF NOT EXISTS `card_id` TEXT NULL;
+ALTER TABLE `dom_level_usrs` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `dom_level_usrs` ADD COLUMN IF NOT EXISTS `passwd` TEXT NULL;
+ALTER TABLE `dom_level_usrs` ADD COLUMN IF NOT EXISTS `state` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `dom_param` (
+  `dom_id` TEXT NULL,
+  `param` TEXT NULL,
+  `val` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `dom_param` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `dom_param` ADD COLUMN IF NOT EXISTS `param` TEXT NULL;
+ALTER TABLE `dom_param` ADD COLUMN IF NOT EXISTS `val` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `domains` (
+  `cert_rep_id` TEXT NULL,
+  `cl_id` TEXT NULL,
+  `cr_date` TEXT NULL,
+  `displayName` TEXT NULL,
+  `dns_type` TEXT NULL,
+  `dns_zone` TEXT NULL,
+  `dns_zone_id` TEXT NULL,
+  `htype` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `limits_id` TEXT NULL,
+  `name` TEXT NULL,
+  `real_size` TEXT NULL,
+  `status` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `cert_rep_id` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `cl_id` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `cr_date` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `displayName` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `dns_type` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `dns_zone` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `dns_zone_id` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `htype` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `limits_id` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `real_size` TEXT NULL;
+ALTER TABLE `domains` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `domain_aliases` (
+  `displayName` TEXT NULL,
+  `dns_zone_id` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `mail` TEXT NULL,
+  `name` TEXT NULL,
+  `status` TEXT NULL,
+  `type` TEXT NULL,
+  `web` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `displayName` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `dns_zone_id` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `mail` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+ALTER TABLE `domain_aliases` ADD COLUMN IF NOT EXISTS `web` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `DomainServices` (
+  `dom_id` TEXT NULL,
+  `parameters_id` TEXT NULL,
+  `status` TEXT NULL,
+  `type` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `DomainServices` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `DomainServices` ADD COLUMN IF NOT EXISTS `parameters_id` TEXT NULL;
+ALTER TABLE `DomainServices` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+ALTER TABLE `DomainServices` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `odbc_dsn` (
+  `configured` TEXT NULL,
+  `cstring` TEXT NULL,
+  `description` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `driver` TEXT NULL,
+  `name` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `configured` TEXT NULL;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `cstring` TEXT NULL;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `description` TEXT NULL;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `driver` TEXT NULL;
+ALTER TABLE `odbc_dsn` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `forwarding` (
+  `dom_id` TEXT NULL,
+  `ip_address_id` TEXT NULL,
+  `redirect` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `forwarding` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `forwarding` ADD COLUMN IF NOT EXISTS `ip_address_id` TEXT NULL;
+ALTER TABLE `forwarding` ADD COLUMN IF NOT EXISTS `redirect` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `fpse_users` (
+  `dom_id` TEXT NULL,
+  `sys_user_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `fpse_users` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `fpse_users` ADD COLUMN IF NOT EXISTS `sys_user_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `ftp_users` (
+  `dom_id` TEXT NULL,
+  `permission` TEXT NULL,
+  `sys_user_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `ftp_users` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `ftp_users` ADD COLUMN IF NOT EXISTS `permission` TEXT NULL;
+ALTER TABLE `ftp_users` ADD COLUMN IF NOT EXISTS `sys_user_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `hosting` (
+  `asp` TEXT NULL,
+  `asp_dot_net` TEXT NULL,
+  `at_domains` TEXT NULL,
+  `cgi` TEXT NULL,
+  `coldfusion` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `fp` TEXT NULL,
+  `fp_adm` TEXT NULL,
+  `fp_enable` TEXT NULL,
+  `fp_pass` TEXT NULL,
+  `fp_ssl` TEXT NULL,
+  `ip_address_id` TEXT NULL,
+  `managed_runtime_version` TEXT NULL,
+  `miva` TEXT NULL,
+  `perl` TEXT NULL,
+  `php` TEXT NULL,
+  `php_isapi` TEXT NULL,
+  `php_version` TEXT NULL,
+  `python` TEXT NULL,
+  `real_traffic` TEXT NULL,
+  `ssi` TEXT NULL,
+  `ssi_html` TEXT NULL,
+  `ssl` TEXT NULL,
+  `sys_user_id` TEXT NULL,
+  `webstat` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `asp` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `asp_dot_net` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `at_domains` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `cgi` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `coldfusion` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `fp` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `fp_adm` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `fp_enable` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `fp_pass` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `fp_ssl` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `ip_address_id` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `managed_runtime_version` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `miva` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `perl` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `php` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `php_isapi` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `php_version` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `python` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `real_traffic` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `ssi` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `ssi_html` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `ssl` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `sys_user_id` TEXT NULL;
+ALTER TABLE `hosting` ADD COLUMN IF NOT EXISTS `webstat` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `ip_addresses` (
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `iface` TEXT NULL,
+  `ip_address` TEXT NULL,
+  `mask` TEXT NULL,
+  `ssl_certificate_id` TEXT NULL,
+  `type` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `ip_addresses` ADD COLUMN IF NOT EXISTS `iface` TEXT NULL;
+ALTER TABLE `ip_addresses` ADD COLUMN IF NOT EXISTS `ip_address` TEXT NULL;
+ALTER TABLE `ip_addresses` ADD COLUMN IF NOT EXISTS `mask` TEXT NULL;
+ALTER TABLE `ip_addresses` ADD COLUMN IF NOT EXISTS `ssl_certificate_id` TEXT NULL;
+ALTER TABLE `ip_addresses` ADD COLUMN IF NOT EXISTS `type` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `limits` (
+  `id` TEXT NULL,
+  `limit_name` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `limits` ADD COLUMN IF NOT EXISTS `limit_name` TEXT NULL;
+ALTER TABLE `limits` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `log_rotation` (
+  `compress_enable` TEXT NULL,
+  `email` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `max_number_of_logfiles` TEXT NULL,
+  `period` TEXT NULL,
+  `period_type` TEXT NULL,
+  `turned_on` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `compress_enable` TEXT NULL;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `email` TEXT NULL;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `max_number_of_logfiles` TEXT NULL;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `period` TEXT NULL;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `period_type` TEXT NULL;
+ALTER TABLE `log_rotation` ADD COLUMN IF NOT EXISTS `turned_on` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `mail` (
+  `account_id` TEXT NULL,
+  `autoresponder` TEXT NULL,
+  `cp_access` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `mail_group` TEXT NULL,
+  `mail_name` TEXT NULL,
+  `mbox_quota` TEXT NULL,
+  `perm_id` TEXT NULL,
+  `postbox` TEXT NULL,
+  `redir_addr` TEXT NULL,
+  `redirect` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `account_id` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `autoresponder` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `cp_access` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `mail_group` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `mail_name` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `mbox_quota` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `perm_id` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `postbox` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `redir_addr` TEXT NULL;
+ALTER TABLE `mail` ADD COLUMN IF NOT EXISTS `redirect` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `mail_aliases` (
+  `alias` TEXT NULL,
+  `mn_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `mail_aliases` ADD COLUMN IF NOT EXISTS `alias` TEXT NULL;
+ALTER TABLE `mail_aliases` ADD COLUMN IF NOT EXISTS `mn_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `mail_redir` (
+  `address` TEXT NULL,
+  `mn_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `mail_redir` ADD COLUMN IF NOT EXISTS `address` TEXT NULL;
+ALTER TABLE `mail_redir` ADD COLUMN IF NOT EXISTS `mn_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `mail_resp` (
+  `ans_freq` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `key_where` TEXT NULL,
+  `keystr` TEXT NULL,
+  `mem_limit` TEXT NULL,
+  `mn_id` TEXT NULL,
+  `reply_to` TEXT NULL,
+  `resp_name` TEXT NULL,
+  `resp_on` TEXT NULL,
+  `subject` TEXT NULL,
+  `text` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `ans_freq` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `key_where` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `keystr` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `mem_limit` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `mn_id` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `reply_to` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `resp_name` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `resp_on` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `subject` TEXT NULL;
+ALTER TABLE `mail_resp` ADD COLUMN IF NOT EXISTS `text` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `MailLists` (
+  `dom_id` TEXT NULL,
+  `name` TEXT NULL,
+  `status` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `MailLists` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `MailLists` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `MailLists` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `misc` (
+  `param` TEXT NULL,
+  `val` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `misc` ADD COLUMN IF NOT EXISTS `param` TEXT NULL;
+ALTER TABLE `misc` ADD COLUMN IF NOT EXISTS `val` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `mn_param` (
+  `mn_id` TEXT NULL,
+  `param` TEXT NULL,
+  `val` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `mn_param` ADD COLUMN IF NOT EXISTS `mn_id` TEXT NULL;
+ALTER TABLE `mn_param` ADD COLUMN IF NOT EXISTS `param` TEXT NULL;
+ALTER TABLE `mn_param` ADD COLUMN IF NOT EXISTS `val` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `Parameters` (
+  `id` TEXT NULL,
+  `parameter` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `Parameters` ADD COLUMN IF NOT EXISTS `parameter` TEXT NULL;
+ALTER TABLE `Parameters` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `pd_users` (
+  `account_id` TEXT NULL,
+  `login` TEXT NULL,
+  `passwd` TEXT NULL,
+  `pd_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `pd_users` ADD COLUMN IF NOT EXISTS `account_id` TEXT NULL;
+ALTER TABLE `pd_users` ADD COLUMN IF NOT EXISTS `login` TEXT NULL;
+ALTER TABLE `pd_users` ADD COLUMN IF NOT EXISTS `passwd` TEXT NULL;
+ALTER TABLE `pd_users` ADD COLUMN IF NOT EXISTS `pd_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `Permissions` (
+  `id` TEXT NULL,
+  `permission` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `Permissions` ADD COLUMN IF NOT EXISTS `permission` TEXT NULL;
+ALTER TABLE `Permissions` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `protected_dirs` (
+  `dom_id` TEXT NULL,
+  `dom_type` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `non_ssl` TEXT NULL,
+  `path` TEXT NULL,
+  `realm` TEXT NULL,
+  `ssl` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `dom_type` TEXT NULL;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `non_ssl` TEXT NULL;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `path` TEXT NULL;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `realm` TEXT NULL;
+ALTER TABLE `protected_dirs` ADD COLUMN IF NOT EXISTS `ssl` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `resp_attach` (
+  `filename` TEXT NULL,
+  `rn_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `resp_attach` ADD COLUMN IF NOT EXISTS `filename` TEXT NULL;
+ALTER TABLE `resp_attach` ADD COLUMN IF NOT EXISTS `rn_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `resp_forward` (
+  `address` TEXT NULL,
+  `rn_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `resp_forward` ADD COLUMN IF NOT EXISTS `address` TEXT NULL;
+ALTER TABLE `resp_forward` ADD COLUMN IF NOT EXISTS `rn_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `sa_conf` (
+  `flt_enabled` TEXT NULL,
+  `hits_required` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `mailname` TEXT NULL,
+  `rw_subject_tag` TEXT NULL,
+  `spam_action` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `sa_conf` ADD COLUMN IF NOT EXISTS `flt_enabled` TEXT NULL;
+ALTER TABLE `sa_conf` ADD COLUMN IF NOT EXISTS `hits_required` TEXT NULL;
+ALTER TABLE `sa_conf` ADD COLUMN IF NOT EXISTS `mailname` TEXT NULL;
+ALTER TABLE `sa_conf` ADD COLUMN IF NOT EXISTS `rw_subject_tag` TEXT NULL;
+ALTER TABLE `sa_conf` ADD COLUMN IF NOT EXISTS `spam_action` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `sa_list` (
+  `color` TEXT NULL,
+  `mailname` TEXT NULL,
+  `pattern` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `sa_list` ADD COLUMN IF NOT EXISTS `color` TEXT NULL;
+ALTER TABLE `sa_list` ADD COLUMN IF NOT EXISTS `mailname` TEXT NULL;
+ALTER TABLE `sa_list` ADD COLUMN IF NOT EXISTS `pattern` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `sa_params` (
+  `conf_id` TEXT NULL,
+  `name` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `sa_params` ADD COLUMN IF NOT EXISTS `conf_id` TEXT NULL;
+ALTER TABLE `sa_params` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `sa_params` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `shared_ssl_links` (
+  `dom_id` TEXT NULL,
+  `dom_type` TEXT NULL,
+  `name` TEXT NULL,
+  `require_ssl` TEXT NULL,
+  `target` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `shared_ssl_links` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `shared_ssl_links` ADD COLUMN IF NOT EXISTS `dom_type` TEXT NULL;
+ALTER TABLE `shared_ssl_links` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `shared_ssl_links` ADD COLUMN IF NOT EXISTS `require_ssl` TEXT NULL;
+ALTER TABLE `shared_ssl_links` ADD COLUMN IF NOT EXISTS `target` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `subdomains` (
+  `asp` TEXT NULL,
+  `asp_dot_net` TEXT NULL,
+  `cgi` TEXT NULL,
+  `coldfusion` TEXT NULL,
+  `displayName` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `htype` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `managed_runtime_version` TEXT NULL,
+  `miva` TEXT NULL,
+  `name` TEXT NULL,
+  `perl` TEXT NULL,
+  `php` TEXT NULL,
+  `php_isapi` TEXT NULL,
+  `php_version` TEXT NULL,
+  `python` TEXT NULL,
+  `ssi` TEXT NULL,
+  `ssi_html` TEXT NULL,
+  `sys_user_id` TEXT NULL,
+  `sys_user_type` TEXT NULL,
+  `www_root` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `asp` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `asp_dot_net` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `cgi` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `coldfusion` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `displayName` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `htype` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `managed_runtime_version` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `miva` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `perl` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `php` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `php_isapi` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `php_version` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `python` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `ssi` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `ssi_html` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `sys_user_id` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `sys_user_type` TEXT NULL;
+ALTER TABLE `subdomains` ADD COLUMN IF NOT EXISTS `www_root` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `sys_users` (
+  `account_id` TEXT NULL,
+  `home` TEXT NULL,
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `login` TEXT NULL,
+  `quota` TEXT NULL,
+  `shell` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `sys_users` ADD COLUMN IF NOT EXISTS `account_id` TEXT NULL;
+ALTER TABLE `sys_users` ADD COLUMN IF NOT EXISTS `home` TEXT NULL;
+ALTER TABLE `sys_users` ADD COLUMN IF NOT EXISTS `login` TEXT NULL;
+ALTER TABLE `sys_users` ADD COLUMN IF NOT EXISTS `quota` TEXT NULL;
+ALTER TABLE `sys_users` ADD COLUMN IF NOT EXISTS `shell` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `templates` (
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `name` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `templates` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `tmpldata` (
+  `element` TEXT NULL,
+  `tmpl_id` TEXT NULL,
+  `value` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `tmpldata` ADD COLUMN IF NOT EXISTS `element` TEXT NULL;
+ALTER TABLE `tmpldata` ADD COLUMN IF NOT EXISTS `tmpl_id` TEXT NULL;
+ALTER TABLE `tmpldata` ADD COLUMN IF NOT EXISTS `value` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `web_users` (
+  `asp` TEXT NULL,
+  `asp_dot_net` TEXT NULL,
+  `cgi` TEXT NULL,
+  `dom_id` TEXT NULL,
+  `managed_runtime_version` TEXT NULL,
+  `perl` TEXT NULL,
+  `php` TEXT NULL,
+  `php_isapi` TEXT NULL,
+  `python` TEXT NULL,
+  `ssi` TEXT NULL,
+  `ssi_html` TEXT NULL,
+  `sys_user_id` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `asp` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `asp_dot_net` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `cgi` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `dom_id` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `managed_runtime_version` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `perl` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `php` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `php_isapi` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `python` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `ssi` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `ssi_html` TEXT NULL;
+ALTER TABLE `web_users` ADD COLUMN IF NOT EXISTS `sys_user_id` TEXT NULL;
+CREATE TABLE IF NOT EXISTS `webapps` (
+  `name` TEXT NULL,
+  `status` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+ALTER TABLE `webapps` ADD COLUMN IF NOT EXISTS `name` TEXT NULL;
+ALTER TABLE `webapps` ADD COLUMN IF NOT EXISTS `status` TEXT NULL;
+-- Id lists (repositories: client IP pools, certificate and template lists): rep_id -> component_id.
+CREATE TABLE IF NOT EXISTS `repository` (
+  `rep_id` INT UNSIGNED NOT NULL,
+  `component_id` INT UNSIGNED NOT NULL,
+  PRIMARY KEY (`rep_id`, `component_id`)
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+-- The panel's installed components (CommonEnv.ComponentInstalled).
+CREATE TABLE IF NOT EXISTS `components` (
+  `name` VARCHAR(100) NOT NULL PRIMARY KEY,
+  `version` VARCHAR(100) NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;
+-- Records of the panel's DNS template (InplaceRestoreEngine adds them to new zones).
+CREATE TABLE IF NOT EXISTS `dns_recs_t` (
+  `id` INT UNSIGNED NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  `type` TEXT NULL, `host` TEXT NULL, `val` TEXT NULL, `opt` TEXT NULL, `displayHost` TEXT NULL, `displayVal` TEXT NULL
+) ENGINE=InnoDB DEFAULT CHARSET=utf8;

@@ -1,0 +1,226 @@
+using System;
+using System.Collections;
+using System.IO;
+using ForeignMigratorCore;
+using psabackup;
+using psaobsolete;
+using RestoreCommon;
+using Restore76Exp;
+
+namespace migrmng.Tests
+{
+	/// <summary>
+	/// Crosses into the application domain of RestoreEngineTests; only its own domain loads the
+	/// engine's types.
+	/// </summary>
+	public class RestoreEngineRunner : MarshalByRefObject
+	{
+		public Hashtable Run(string scenario, object[] args)
+		{
+			try { return (Hashtable)typeof(RestoreEngineScenarios).GetMethod(scenario).Invoke(new RestoreEngineScenarios(), args); }
+			catch (Exception e) { throw new Exception("DEBUG " + AppDomain.CurrentDomain.BaseDirectory + " " + e.ToString()); }
+		}
+	}
+
+	/// <summary>
+	/// Drives the panel engine and reports what the panel then holds. Each method removes the rows
+	/// it made.
+	/// </summary>
+	public class RestoreEngineScenarios
+	{
+		private readonly PSAMySQLDatabase m_db = new PSAMySQLDatabase();
+		private readonly string m_utilitiesLog = Path.Combine(MigratorConfig.ZalnotorInstallDir, "admin", "logs", "utilities.log");
+		private long m_logStart;
+
+		private string value(string sql)
+		{
+			using (PSAMySQLRecordSet rs = m_db.query(sql))
+			{
+				return rs.next() ? rs[0] : null;
+			}
+		}
+
+		private InplaceRestoreEngine newEngine()
+		{
+			InplaceRestoreEngine engine = new InplaceRestoreEngine(false);
+			engine.Init();
+			m_logStart = File.Exists(m_utilitiesLog) ? new FileInfo(m_utilitiesLog).Length : 0;
+			return engine;
+		}
+
+		/// <summary>
+		/// The utilities run since the engine started, without their temp file arguments.
+		/// </summary>
+		private string utilities(string domainName)
+		{
+			ArrayList lines = new ArrayList();
+			using (FileStream stream = File.OpenRead(m_utilitiesLog))
+			{
+				stream.Seek(m_logStart, SeekOrigin.Begin);
+				foreach (string line in new StreamReader(stream).ReadToEnd().Split('\n'))
+				{
+					if (line.StartsWith("websrvmng --reconfigure-vhosts") || line.StartsWith("mchk --domains"))
+						lines.Add(line.Substring(0, line.IndexOf(" --", line.IndexOf(" --") + 1)));
+					else if (line.IndexOf(domainName) >= 0)
+						lines.Add(line);
+				}
+			}
+			return string.Join("|", (string[])lines.ToArray(typeof(string)));
+		}
+
+		private static client newClient(string login, string pname)
+		{
+			client param = new client();
+			param.m_login = login;
+			param.m_pname = pname;
+			param.m_passwd = "pw";
+			param.m_status = "0";
+			return param;
+		}
+
+		private static domain newDomain(string name, string displayName)
+		{
+			domain param = new domain();
+			param.m_name = name;
+			param.m_displayName = displayName;
+			param.m_htype = "none";
+			param.m_status = "0";
+			return param;
+		}
+
+		private void removeClient(string login)
+		{
+			string clientId = value("SELECT id FROM clients WHERE login = '" + login + "'");
+			if (clientId == null)
+				return;
+			foreach (string sql in new string[] {
+				"DELETE r FROM dns_recs r JOIN domains d ON r.dns_zone_id = d.dns_zone_id WHERE d.cl_id = {0}",
+				"DELETE z FROM dns_zone z JOIN domains d ON z.id = d.dns_zone_id WHERE d.cl_id = {0}",
+				"DELETE h FROM hosting h JOIN domains d ON h.dom_id = d.id WHERE d.cl_id = {0}",
+				"DELETE l FROM limits l JOIN clients c ON l.id = c.limits_id WHERE c.id = {0}",
+				"DELETE r FROM repository r JOIN clients c ON r.rep_id = c.pool_id WHERE c.id = {0}",
+				"DELETE FROM domains WHERE cl_id = {0}",
+				"DELETE FROM clients WHERE id = {0}" })
+			{
+				m_db.query(string.Format(sql, clientId)).Dispose();
+			}
+			m_db.query("DELETE FROM sys_users WHERE login = '" + login + "'").Dispose();
+		}
+
+		public Hashtable CommitHostedDomain(string login, string domainName, string displayName)
+		{
+			Hashtable seen = new Hashtable();
+			string vhost = Path.Combine(psa.getInstance()["HTTPD_VHOSTS_D"], domainName);
+			try
+			{
+				InplaceRestoreEngine engine = newEngine();
+				engine.BeginTransaction();
+				engine.AddClient(ObjectMigrationStage.Begin, newClient(login, "Tester"));
+				engine.AddDomain(ObjectMigrationStage.Begin, newDomain(domainName, displayName));
+
+				ip_address ip = new ip_address();
+				ip.m_ip_address = "127.0.0.1";
+				sys_user sysUser = new sys_user();
+				sysUser.m_login = login;
+				account acnt = new account();
+				acnt.m_password = "pw";
+				acnt.m_type = "plain";
+				engine.AddHosting(ObjectMigrationStage.Begin, new hosting(), ip, sysUser, acnt);
+				engine.AddHosting(ObjectMigrationStage.End, null, null, null, null);
+
+				engine.AddDomain(ObjectMigrationStage.End, newDomain(domainName, displayName));
+				engine.AddClient(ObjectMigrationStage.End, null);
+				engine.CommitTransaction();
+				engine.Finish();
+				ZalnotorUtilsMonitor.Instance.ExecAllUtils();
+
+				seen["domainOfClient"] = value("SELECT COUNT(*) FROM domains d, clients c WHERE d.cl_id = c.id AND d.name = '" + domainName + "' AND c.login = '" + login + "'");
+				seen["dnsA"] = value("SELECT r.val FROM dns_recs r, domains d WHERE r.dns_zone_id = d.dns_zone_id AND d.name = '" + domainName + "' AND r.type = 'A' AND r.host = '" + domainName + ".'");
+				seen["httpdocs"] = Directory.Exists(Path.Combine(vhost, "httpdocs")).ToString();
+				seen["clientByDisplayName"] = engine.GetClientByDomainName(displayName);
+				seen["clientByInjection"] = engine.GetClientByDomainName("x' OR '1'='1");
+				seen["utilities"] = utilities(domainName);
+			}
+			finally
+			{
+				removeClient(login);
+				if (Directory.Exists(vhost))
+					Directory.Delete(vhost, true);
+			}
+			return seen;
+		}
+
+		public Hashtable RollBackDomain(string login, string domainName)
+		{
+			Hashtable seen = new Hashtable();
+			try
+			{
+				InplaceRestoreEngine engine = newEngine();
+				engine.BeginTransaction();
+				engine.AddClient(ObjectMigrationStage.Begin, newClient(login, "Tester"));
+				engine.AddDomain(ObjectMigrationStage.Begin, newDomain(domainName, domainName));
+				engine.AddDomain(ObjectMigrationStage.End, newDomain(domainName, domainName));
+				engine.AddClient(ObjectMigrationStage.End, null);
+				engine.RollbackTransaction();
+				engine.Finish();
+				ZalnotorUtilsMonitor.Instance.ExecAllUtils();
+
+				seen["clients"] = value("SELECT COUNT(*) FROM clients WHERE login = '" + login + "'");
+				seen["domains"] = value("SELECT COUNT(*) FROM domains WHERE name = '" + domainName + "'");
+				seen["utilities"] = utilities(domainName);
+			}
+			finally
+			{
+				removeClient(login);
+			}
+			return seen;
+		}
+
+		public Hashtable MapExistingClient(string login)
+		{
+			Hashtable seen = new Hashtable();
+			string name = login.Substring(2);
+			try
+			{
+				InplaceRestoreEngine engine = newEngine();
+				engine.BeginTransaction();
+				engine.AddClient(ObjectMigrationStage.Begin, newClient(login, "Tester " + name));
+				limit first = new limit();
+				first.m_limit_name = "max_dom";
+				first.m_value = "1";
+				engine.AddClientLimit(first);
+				engine.AddClient(ObjectMigrationStage.End, null);
+				engine.CommitTransaction();
+
+				// The same login again: the client is the panel's, its limits list is extended.
+				engine.BeginTransaction();
+				engine.AddClient(ObjectMigrationStage.Begin, newClient(login, "Other"));
+				limit changed = new limit();
+				changed.m_limit_name = "max_dom";
+				changed.m_value = "2";
+				engine.AddClientLimit(changed);
+				limit added = new limit();
+				added.m_limit_name = "max_box";
+				added.m_value = "5";
+				engine.AddClientLimit(added);
+				engine.AddClient(ObjectMigrationStage.End, null);
+				engine.CommitTransaction();
+
+				seen["clients"] = value("SELECT COUNT(*) FROM clients WHERE login = '" + login + "'");
+				seen["pname"] = value("SELECT pname FROM clients WHERE login = '" + login + "'");
+				seen["limits"] = value("SELECT GROUP_CONCAT(CONCAT(limit_name, '=', value) ORDER BY limit_name SEPARATOR ';') FROM limits WHERE id = (SELECT limits_id FROM clients WHERE login = '" + login + "')");
+
+				MailMigrationEngine mail = engine;
+				seen["mailClientFound"] = mail.SetMailClientAccount(ObjectMigrationStage.Begin, login).ToString();
+				mail.SetMailClientAccount(ObjectMigrationStage.End, login);
+				seen["unknownMailClientFound"] = mail.SetMailClientAccount(ObjectMigrationStage.Begin, login + "-none").ToString();
+				engine.Finish();
+			}
+			finally
+			{
+				removeClient(login);
+			}
+			return seen;
+		}
+	}
+}
