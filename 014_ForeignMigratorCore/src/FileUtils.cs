@@ -175,11 +175,11 @@ namespace ForeignMigratorCore
 			directory = directory.TrimEnd('/', '\\');
 			if (Path.DirectorySeparatorChar == '/')
 			{
-				StringBuilder buffer = new StringBuilder(4096);
-				int length = readlink(directory, buffer, buffer.Capacity);
+				byte[] buffer = new byte[4096];
+				int length = readlink(directory, buffer, buffer.Length);
 				if (length < 0)
 					return null;
-				string target = buffer.ToString(0, length);
+				string target = Encoding.UTF8.GetString(buffer, 0, length);
 				return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(directory), target));
 			}
 			IntPtr handle = CreateFile(directory, 0, 7, IntPtr.Zero, 3, 0x02000000, IntPtr.Zero);
@@ -223,7 +223,7 @@ namespace ForeignMigratorCore
 		}
 
 		[DllImport("libc", SetLastError = true)]
-		private static extern int readlink(string path, StringBuilder buffer, int size);
+		private static extern int readlink(string path, byte[] buffer, int size);
 
 		[DllImport("kernel32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
 		private static extern IntPtr CreateFile(string name, uint access, uint share, IntPtr security,

@@ -15,22 +15,14 @@ namespace migrmng.Tests
 		private const string Cleanup = "DELETE r FROM dns_recs r JOIN dns_zone z ON r.dns_zone_id = z.id WHERE z.name LIKE '%.example'; DELETE FROM dns_zone WHERE name LIKE '%.example';";
 
 		[Fact]
-		public void GetDnsDomainsListsTheZonesOfNamedConf()
-		{
-			string dump = start();
-			string output;
-			Assert.Equal(0, Migrmng.Run(out output, "--getdnsdomains", "--dump-directory=" + dump));
-			Assert.Contains("<Accounts client=\"DNSOwnerClient\"><domain name=\"alpha.example\" /><domain name=\"beta.example\" /><domain name=\"gamma.example\" /></Accounts>", output);
-		}
-
-		[Fact]
-		public void SelectedZonesMigrateAsPrimaryAndSecondary()
+		public void ListedZonesMigrateAsSelectedPrimaryAndSecondary()
 		{
 			string dump = start();
 			try
 			{
 				string output;
 				Assert.Equal(0, Migrmng.Run(out output, "--getdnsdomains", "--dump-directory=" + dump));
+				Assert.Contains("<Accounts client=\"DNSOwnerClient\"><domain name=\"alpha.example\" /><domain name=\"beta.example\" /><domain name=\"gamma.example\" /></Accounts>", output);
 				Assert.Equal(0, Migrmng.Run(out output, "--selectdnsdomains", "--domains=alpha.example", "--secondary=gamma.example", "--dump-directory=" + dump));
 				Assert.Equal(0, Migrmng.Run(out output, "--migrate", "--dump-directory=" + dump));
 

@@ -103,7 +103,7 @@ namespace migrmng.Tests
 			string dump = session(null);
 			run(0, dump, "--select-accounts", "--domains=example.test");
 			string map = run(0, dump, "--get-ip-map");
-			Assert.Contains("<source>127.0.0.1</source><destination />", map);
+			Assert.Contains("<source>127.0.0.1</source><destination />", Regex.Replace(map, ">\\s+<", "><"));
 			string file = Path.Combine(dump, "map.xml");
 			File.WriteAllText(file, map.Replace("<destination />", "<destination>192.0.2.7</destination>"));
 			run(0, dump, "--set-ip-map", "--map-file=" + file);

@@ -133,10 +133,11 @@ namespace migrmng.Tests
 			SelectMailPlatform(m_dir);
 			run("--getmaildomains");
 			run("--selectmaildomains", "--domains=mailone.test");
+			int messages = exists("anna@mailone.test", "anna-pw", "INBOX") + exists("anna@mailone.test", "anna-pw", "Projects");
 			run("--backupmail");
 			XmlDocument index = new XmlDocument();
 			index.Load(dumped("MailMigrator.xml"));
-			Assert.Equal(3, index.SelectNodes("/Accounts/Account[@Name='anna@mailone.test']/MessageFile").Count);
+			Assert.Equal(messages, index.SelectNodes("/Accounts/Account[@Name='anna@mailone.test']/MessageFile").Count);
 			// ben's password is wrong: the provider's own error is logged and the account skipped.
 			Assert.Equal(0, index.SelectNodes("/Accounts/Account[@Name='ben@mailone.test']/MessageFile").Count);
 			Assert.Contains("The mail server 127.0.0.1:143 refused the login of mail account ben@mailone.test.", Log());
@@ -251,7 +252,8 @@ namespace migrmng.Tests
 				XmlDocument written = new XmlDocument();
 				written.Load(accounts);
 				XmlElement account = (XmlElement)written.SelectSingleNode("/Accounts/Account");
-				Assert.Equal("dora@" + domain.GetAttribute("dom_name"), account.GetAttribute("Name"));
+				Assert.Equal("dora", account.GetAttribute("Name"));
+				Assert.Equal(domain.GetAttribute("dom_name"), account.GetAttribute("Domain"));
 				Assert.Equal("dora-pw", account.GetAttribute("Pwd"));
 				Assert.Equal("d", account.GetAttribute("MailAlias"));
 			}

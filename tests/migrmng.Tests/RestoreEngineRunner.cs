@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Reflection;
 using ForeignMigratorCore;
 using psabackup;
 using psaobsolete;
@@ -15,10 +16,22 @@ namespace migrmng.Tests
 	/// </summary>
 	public class RestoreEngineRunner : MarshalByRefObject
 	{
+		/// <summary>
+		/// The engine's assemblies are those of the install tree, the base of this domain.
+		/// </summary>
+		public RestoreEngineRunner()
+		{
+			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs e)
+			{
+				string file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, new AssemblyName(e.Name).Name + ".dll");
+				return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+			};
+		}
+
 		public Hashtable Run(string scenario, object[] args)
 		{
-			try { return (Hashtable)typeof(RestoreEngineScenarios).GetMethod(scenario).Invoke(new RestoreEngineScenarios(), args); }
-			catch (Exception e) { throw new Exception("DEBUG " + AppDomain.CurrentDomain.BaseDirectory + " " + e.ToString()); }
+			MigratorConfig.WorkDirectory = AppDomain.CurrentDomain.BaseDirectory;
+			return (Hashtable)typeof(RestoreEngineScenarios).GetMethod(scenario).Invoke(new RestoreEngineScenarios(), args);
 		}
 	}
 

@@ -9,7 +9,8 @@ namespace migrmng.Tests
 	/// The rules the restore rests on, through the panel engine (Restore76Exp.InplaceRestoreEngine)
 	/// against the panel database of the stand-in. The engine reads the panel's settings from the
 	/// stand-in registry, so it runs in an application domain of its own based in out/PMM (a fresh
-	/// registry store there reads MONO_REGISTRY_PATH).
+	/// registry store there reads MONO_REGISTRY_PATH), loading the test assembly from its own folder
+	/// and not from the test runner's shadow copy.
 	/// </summary>
 	public class RestoreEngineTests
 	{
@@ -22,7 +23,7 @@ namespace migrmng.Tests
 			AppDomain domain = AppDomain.CreateDomain("restore-engine", null, setup);
 			try
 			{
-				RestoreEngineRunner runner = (RestoreEngineRunner)domain.CreateInstanceFromAndUnwrap(typeof(RestoreEngineRunner).Assembly.Location, typeof(RestoreEngineRunner).FullName);
+				RestoreEngineRunner runner = (RestoreEngineRunner)domain.CreateInstanceFromAndUnwrap(new Uri(typeof(RestoreEngineRunner).Assembly.CodeBase).LocalPath, typeof(RestoreEngineRunner).FullName);
 				return runner.Run(method, args);
 			}
 			finally
