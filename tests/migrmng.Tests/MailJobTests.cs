@@ -109,6 +109,15 @@ namespace migrmng.Tests
 			run("--selectclient=mailclient");
 		}
 
+		/// <summary>
+		/// Removes the messages after the first count ones of a stand-in folder: the restore APPENDs
+		/// to the source mailboxes, which the tests put back as they were.
+		/// </summary>
+		private static void trim(string user, string password, string folder, int count)
+		{
+			MailProviderTests.Imap(user, password, "SELECT " + folder, "STORE " + (count + 1) + ":* +FLAGS.SILENT (\\Deleted)", "EXPUNGE");
+		}
+
 		/// <summary>"* n EXISTS" of a folder of a stand-in mailbox.</summary>
 		private static int exists(string user, string password, string folder)
 		{
@@ -148,8 +157,18 @@ namespace migrmng.Tests
 		public void RestoreMailPutsAccountsAliasesAndRespondersIntoThePanel()
 		{
 			prepare("mailone.test");
+			int inbox = exists("anna@mailone.test", "anna-pw", "INBOX");
+			int projects = exists("anna@mailone.test", "anna-pw", "Projects");
 			run("--backupmail");
-			run("--restoremail");
+			try
+			{
+				run("--restoremail");
+			}
+			finally
+			{
+				trim("anna@mailone.test", "anna-pw", "INBOX", inbox);
+				trim("anna@mailone.test", "anna-pw", "Projects", projects);
+			}
 			string mail = "FROM mail m JOIN domains d ON d.id = m.dom_id JOIN clients c ON c.id = d.cl_id WHERE d.name = 'mailone.test' AND c.login = 'mailclient'";
 			Assert.Equal("anna\nben", Sql("SELECT m.mail_name " + mail + " ORDER BY m.mail_name"));
 			Assert.Equal("anna-pw", Sql("SELECT a.password FROM accounts a JOIN mail m ON m.account_id = a.id JOIN domains d ON d.id = m.dom_id WHERE d.name = 'mailone.test' AND m.mail_name = 'anna'"));
@@ -163,18 +182,28 @@ namespace migrmng.Tests
 			prepare("mailone.test");
 			int inbox = exists("anna@mailone.test", "anna-pw", "INBOX");
 			int projects = exists("anna@mailone.test", "anna-pw", "Projects");
-			run("--migratemail");
-			// The stand-in is source and target: the restore APPENDs the dumped messages again.
-			Assert.Equal(inbox + 2, exists("anna@mailone.test", "anna-pw", "INBOX"));
-			Assert.Equal(projects + 1, exists("anna@mailone.test", "anna-pw", "Projects"));
-			string flags = MailProviderTests.Imap("anna@mailone.test", "anna-pw", "SELECT Projects", "FETCH " + (projects + 1) + " (FLAGS)");
-			Assert.Contains("FLAGS (\\Answered \\Seen", flags);
+			try
+			{
+				run("--migratemail");
+				// The stand-in is source and target: the restore APPENDs every dumped message again.
+				Assert.Equal(2 * inbox, exists("anna@mailone.test", "anna-pw", "INBOX"));
+				Assert.Equal(2 * projects, exists("anna@mailone.test", "anna-pw", "Projects"));
+				string flags = MailProviderTests.Imap("anna@mailone.test", "anna-pw", "SELECT Projects", "FETCH " + (projects + 1) + " (FLAGS)");
+				Assert.Contains("FLAGS (\\Answered \\Seen", flags);
+			}
+			finally
+			{
+				trim("anna@mailone.test", "anna-pw", "INBOX", inbox);
+				trim("anna@mailone.test", "anna-pw", "Projects", projects);
+			}
 		}
 
 		[Fact]
 		public void StopMigrateMailFromASecondProcessStopsARunningMigration()
 		{
 			prepare("mailtwo.test");
+			int carl = exists("carl@mailtwo.test", "carl-pw", "INBOX");
+			int bulk = exists("bulk@mailtwo.test", "bulk-pw", "INBOX");
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Migrmng.Pmm, "migrmng.exe") + "\" --migratemail \"--dump-directory=" + m_dir + "\"");
 			info.UseShellExecute = false;
 			info.RedirectStandardOutput = true;
@@ -195,9 +224,11 @@ namespace migrmng.Tests
 				{
 					if (!migrate.HasExited)
 						migrate.Kill();
+					trim("carl@mailtwo.test", "carl-pw", "INBOX", carl);
+					trim("bulk@mailtwo.test", "bulk-pw", "INBOX", bulk);
 				}
 			}
-			Assert.InRange(Directory.GetFiles(m_dir, "*.msg", SearchOption.AllDirectories).Length, 20, 299);
+			Assert.InRange(Directory.GetFiles(Path.Combine(m_dir, "Main", "NativeDump"), "*.msg", SearchOption.AllDirectories).Length, 20, carl + bulk - 1);
 			Assert.Contains("The mail migration was stopped by the user.", Log());
 		}
 	}

@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using System.Reflection;
 using ForeignMigratorCore;
+using ForeignMigratorCore.RestoreManager;
 using psabackup;
 using psaobsolete;
 using RestoreCommon;
@@ -186,6 +187,26 @@ namespace migrmng.Tests
 			{
 				removeClient(login);
 			}
+			return seen;
+		}
+
+		/// <summary>
+		/// The restore manager the loader picks for each panel version, and the restore manager
+		/// into the panel.
+		/// </summary>
+		public Hashtable PickRestoreManagers()
+		{
+			Hashtable seen = new Hashtable();
+			foreach (string version in new string[] { "7.6", "8.0", "8.1.1", "8.2" })
+			{
+				IMigratorRestore manager = MigratorRestoreManager.GetRestoreManager(new Version(version), "{7ADEA586-78CA-48c0-BC7E-74C6AEF7EBAE}", new Version(1, 0));
+				seen[version] = manager == null ? null : manager.GetType().FullName;
+			}
+			MigratorRestoreMng.Load();
+			DumpDescription dump = new DumpDescription("{10FB3A3D-BBCC-4270-9B67-28024D279180}", new MigrationParameters());
+			dump.m_FormatID = "{0F34DC20-1EB5-454d-8A99-F70392C240D1}";
+			MigratorRestoreMng restoreMng = MigratorRestoreMng.GetSafeMigratorRestoreMng(dump);
+			seen["panel"] = restoreMng == null ? null : restoreMng.GetType().FullName;
 			return seen;
 		}
 

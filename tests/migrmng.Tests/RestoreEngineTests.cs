@@ -38,6 +38,18 @@ namespace migrmng.Tests
 		}
 
 		[Fact]
+		public void LoaderPicksTheRestoreManagerOfThePanelVersion()
+		{
+			Hashtable seen = run("PickRestoreManagers");
+
+			Assert.Equal("Restore76Exp.RestoreManager", seen["7.6"]);
+			Assert.Equal("Restore80Exp.RestoreManager80", seen["8.0"]);
+			Assert.Equal("Restore811Exp.RestoreManager", seen["8.1.1"]);
+			Assert.Equal("Restore82Exp.RestoreManager", seen["8.2"]);
+			Assert.Equal("SolveTo.ZalnotorMigratorRestoreMng", seen["panel"]);
+		}
+
+		[Fact]
 		public void CommittedDomainGetsItsRowsDnsFoldersAndTheUtilitiesOnceInOrder()
 		{
 			string name = unique();
