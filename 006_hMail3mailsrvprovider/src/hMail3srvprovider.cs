@@ -8,9 +8,9 @@ namespace hMail3mailsrvprovider
     {
         public hMail3srvprovider()
             :
-            base(MailSrvProviderFlags.MailSrvProviderFlag_Backup |
-                 MailSrvProviderFlags.MailSrvProviderFlag_Restore |
-                 MailSrvProviderFlags.MailSrvProviderFlag_Browsable)
+            base(MailSrvProviderFlags.BackupMessages | MailSrvProviderFlags.BackupAccounts |
+                 MailSrvProviderFlags.RestoreMessages |
+                 MailSrvProviderFlags.CheckAccount)
         {
         }
 

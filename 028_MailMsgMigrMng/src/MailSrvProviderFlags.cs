@@ -18,12 +18,6 @@ namespace MailMsgMigrMng
         /// Covers BackupMessages, RestoreMessages and BackupAccounts, giving the value 7; it
         /// excludes RestoreAccounts and CheckAccount.
         /// </summary>
-        OptimalFlags = BackupMessages | RestoreMessages | BackupAccounts,
-
-        // Names the TCP and hMail providers use for the same roles.
-        SourceProvider = BackupMessages, TargetProvider = RestoreMessages, ForeignProvider = CheckAccount,
-        IsReader = BackupMessages, IsWriter = RestoreMessages, IsClient = CheckAccount,
-        MailSrvProviderFlag_Backup = BackupMessages | BackupAccounts, MailSrvProviderFlag_Restore = RestoreMessages,
-        MailSrvProviderFlag_Browsable = CheckAccount, AutoDetect = CheckAccount
+        OptimalFlags = BackupMessages | RestoreMessages | BackupAccounts
     }
 }

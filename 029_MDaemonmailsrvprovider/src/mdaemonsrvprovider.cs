@@ -250,11 +250,9 @@ namespace MDaemonmailsrvprovider
 								{
 									if (AccountMng[i] != Account)
 									{
-										// The target email is used as a regular expression
-										// anchored to the whole user name. A '*' in it acts as a
-										// regex quantifier, not a glob, and other regex characters
-										// are not escaped.
-										if (System.Text.RegularExpressions.Regex.IsMatch(AccountMng[i].UserName, "\\A" + email + "\\z",
+										// The target email is matched as a glob against the whole
+										// user name: '*' stands for any text.
+										if (System.Text.RegularExpressions.Regex.IsMatch(AccountMng[i].UserName, "\\A" + System.Text.RegularExpressions.Regex.Escape(email).Replace("\\*", ".*") + "\\z",
 											System.Text.RegularExpressions.RegexOptions.Compiled | System.Text.RegularExpressions.RegexOptions.Singleline |
 											System.Text.RegularExpressions.RegexOptions.IgnoreCase))
 										{

@@ -29,7 +29,7 @@ namespace Merakmailsrvprovider
 			MailSrvProviderFlags.BackupAccounts | 
 			MailSrvProviderFlags.RestoreMessages |
 			MailSrvProviderFlags.RestoreAccounts |
-			MailSrvProviderFlags.AutoDetect )
+			MailSrvProviderFlags.CheckAccount )
 		{
 			apiClass = Type.GetTypeFromProgID( "QuasazoCOM.APIObject" );
 			accountClass = Type.GetTypeFromProgID( "QuasazoCOM.AccountObject" );
@@ -1033,7 +1033,7 @@ namespace Merakmailsrvprovider
 							{
 								// read first line, 
 
-								string senderHeader = new string( System.Text.Encoding.ASCII.GetChars( (byte[])exceededHeader.ToArray(typeof(byte)), 0, exceededHeader.Count - 1 ) );
+								string senderHeader = new string( System.Text.Encoding.ASCII.GetChars( (byte[])exceededHeader.ToArray(typeof(byte)), 0, Math.Max( exceededHeader.Count - 1, 0 ) ) );
 
                                 // trim zeroes from begining of the line
                                 

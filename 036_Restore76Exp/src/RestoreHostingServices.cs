@@ -84,6 +84,9 @@ namespace Restore76Exp
 				throw new ArgumentNullException("renamedWebUsers");
 
 			destDir = Path.Combine(destDir, "web_users");
+			// A site without web users has no such folder: nothing to rename.
+			if (!Directory.Exists(destDir))
+				return;
 			DirectoryInfo archiveDir = new DirectoryInfo(destDir);
 			DirectoryInfo[] srcDirInfo = archiveDir.GetDirectories();
 			for (int i = 0; i < srcDirInfo.Length; ++i)

@@ -6,7 +6,7 @@ namespace TCPmailsrvprovider
 {
 	public class CSMTPMaiSrvProvider : TCPMailSrvProvider
 	{
-		public CSMTPMaiSrvProvider() : base(MailSrvProviderFlags.ForeignProvider | MailSrvProviderFlags.TargetProvider, "localhost", MigrTcpClient.STDPORT_SMTP)
+		public CSMTPMaiSrvProvider() : base(MailSrvProviderFlags.CheckAccount | MailSrvProviderFlags.RestoreMessages, "localhost", MigrTcpClient.STDPORT_SMTP)
 		{
 			
 		}

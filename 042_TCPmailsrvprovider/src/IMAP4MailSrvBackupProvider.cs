@@ -24,9 +24,9 @@ namespace TCPmailsrvprovider
 		private int m_currentFolder;
 		private string m_folderDelemiter;
 
-		public IMAP4MailSrvBackupProvider() : base(  MailSrvProviderFlags.IsReader 
-													   | MailSrvProviderFlags.IsWriter 
-													   | MailSrvProviderFlags.IsClient, "localhost", 143)
+		public IMAP4MailSrvBackupProvider() : base(  MailSrvProviderFlags.BackupMessages 
+													   | MailSrvProviderFlags.RestoreMessages 
+													   | MailSrvProviderFlags.CheckAccount, "localhost", 143)
 		{
 		}
 

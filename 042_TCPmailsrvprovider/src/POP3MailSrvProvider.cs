@@ -6,7 +6,7 @@ namespace TCPmailsrvprovider
 {
 	public class POP3MailSrvProvider : TCPMailSrvBackupProvider
 	{
-		public POP3MailSrvProvider() : base(MailSrvProviderFlags.SourceProvider | MailSrvProviderFlags.ForeignProvider, "localhost", MigrTcpClient.STDPORT_POP3)
+		public POP3MailSrvProvider() : base(MailSrvProviderFlags.BackupMessages | MailSrvProviderFlags.CheckAccount, "localhost", MigrTcpClient.STDPORT_POP3)
 		{
 		}
 

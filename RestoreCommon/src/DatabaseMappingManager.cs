@@ -18,18 +18,19 @@ namespace RestoreCommon
 
 	public class DatabaseMappingManager : IDatabaseMappingManager
 	{
-		private readonly DumpDescription m_dumpDesc;
 		private StringDictionary m_newNames = new StringDictionary();
 		private StringDictionary m_originalNames = new StringDictionary();
 
-		private DatabaseMappingManager(DumpDescription dumpDesc)
+		private DatabaseMappingManager()
 		{
-			m_dumpDesc = dumpDesc;
 		}
 
+		/// <summary>
+		/// An empty mapping for the restore of the dump: names are added as the restore renames.
+		/// </summary>
 		public static IDatabaseMappingManager Create(DumpDescription dumpDesc)
 		{
-			return new DatabaseMappingManager(dumpDesc);
+			return new DatabaseMappingManager();
 		}
 
 		public void AddDatabaseMapping(string dbType, string originalName, string newName)

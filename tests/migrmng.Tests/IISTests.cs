@@ -149,15 +149,12 @@ namespace migrmng.Tests
 
 		/// <summary>
 		/// The before-restore command removes the migrated sites (web and FTP), their content and the
-		/// pool they emptied from the stand-in, and keeps the default site 1 and the others. Its name
-		/// is read from App.cs. Only the platform's effect is checked: the exit code depends on the
+		/// pool they emptied from the stand-in, and keeps the default site 1 and the others. Only the platform's effect is checked: the exit code depends on the
 		/// restore manager that runs after it.
 		/// </summary>
 		[Fact]
 		public void BeforeRestoreRemovesTheMigratedSitesButKeepsSiteOne()
 		{
-			string app = File.ReadAllText(Path.Combine(Migrmng.Root, "031_migrmng", "src", "migrmng", "App.cs"));
-			string command = Regex.Match(app, "\"(--beforerestoreto[a-z]+)\"").Groups[1].Value;
 			string saved = Migrmng.NewDumpDirectory();
 			copy(IisDir, saved);
 			try
@@ -166,7 +163,7 @@ namespace migrmng.Tests
 				run(0, dump, "--select-accounts", "--domains=main.test,example.test");
 				run(0, dump, "--backup", "--nodownload", "--preserve-dump");
 				string output;
-				Migrmng.Run(out output, command, "--dump-directory=" + dump);
+				Migrmng.Run(out output, Migrmng.BeforeRestoreCommand, "--dump-directory=" + dump);
 				string metabase = File.ReadAllText(Path.Combine(IisDir, "inetsrv", "MetaBase.xml"));
 				Assert.DoesNotContain("\"/LM/W3SVC/2\"", metabase);
 				Assert.DoesNotContain("\"/LM/MSFTPSVC/2\"", metabase);

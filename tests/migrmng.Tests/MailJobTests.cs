@@ -209,6 +209,7 @@ namespace migrmng.Tests
 			info.RedirectStandardOutput = true;
 			info.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(Migrmng.Root, "out", "registry");
 			info.EnvironmentVariables["MONO_IOMAP"] = "all";
+			string output;
 			using (Process migrate = Process.Start(info))
 			{
 				try
@@ -219,16 +220,20 @@ namespace migrmng.Tests
 						Thread.Sleep(200);
 					run("--stopmigratemail");
 					Assert.True(migrate.WaitForExit(60000));
+					output = migrate.StandardOutput.ReadToEnd();
 				}
 				finally
 				{
 					if (!migrate.HasExited)
 						migrate.Kill();
+					// The stop stays set for every process that runs while it is set (the test host too).
+					File.Delete(Path.Combine(Path.GetTempPath(), "mailmigrmngfinishevent"));
 					trim("carl@mailtwo.test", "carl-pw", "INBOX", carl);
 					trim("bulk@mailtwo.test", "bulk-pw", "INBOX", bulk);
 				}
 			}
-			Assert.InRange(Directory.GetFiles(Path.Combine(m_dir, "Main", "NativeDump"), "*.msg", SearchOption.AllDirectories).Length, 20, carl + bulk - 1);
+			int count = Directory.GetFiles(m_dir, "*.msg", SearchOption.AllDirectories).Length;
+			Assert.True(count >= 20 && count < carl + bulk, count + " messages dumped: " + output);
 			Assert.Contains("The mail migration was stopped by the user.", Log());
 		}
 	}

@@ -12,6 +12,12 @@ namespace migrmng.Tests
 		public static readonly string Root = findRoot();
 		public static readonly string Pmm = Path.Combine(Root, "out", "PMM");
 
+		/// <summary>
+		/// The in-place before-restore command, as App.Main names it.
+		/// </summary>
+		public static readonly string BeforeRestoreCommand = System.Text.RegularExpressions.Regex.Match(
+			File.ReadAllText(Path.Combine(Root, "031_migrmng", "src", "migrmng", "App.cs")), "\"(--beforerestoreto[a-z]+)\"").Groups[1].Value;
+
 		public static int Run(out string output, params string[] args)
 		{
 			ProcessStartInfo info = new ProcessStartInfo("mono", "\"" + Path.Combine(Pmm, "migrmng.exe") + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")));

@@ -40,7 +40,7 @@ namespace migrmng.Tests
 	/// Drives the panel engine and reports what the panel then holds. Each method removes the rows
 	/// it made.
 	/// </summary>
-	public class RestoreEngineScenarios
+	internal class RestoreEngineScenarios
 	{
 		private readonly PSAMySQLDatabase m_db = new PSAMySQLDatabase();
 		private readonly string m_utilitiesLog = Path.Combine(MigratorConfig.ZalnotorInstallDir, "admin", "logs", "utilities.log");
@@ -186,6 +186,59 @@ namespace migrmng.Tests
 			finally
 			{
 				removeClient(login);
+			}
+			return seen;
+		}
+
+		/// <summary>
+		/// Restores a small structure (one client, domain, hosting, subdomains, a database) with
+		/// an IP map, as the restore manager does.
+		/// </summary>
+		public Hashtable RestoreSmallDump(string name, string directory)
+		{
+			Hashtable seen = new Hashtable();
+			string login = "r8" + name, domainName = "r8" + name + ".example";
+			string longName = "db" + name + "_with_a_name_longer_than_the_panel_takes";
+			string structure = Path.Combine(directory, "structure.xml");
+			File.WriteAllText(structure,
+				"<dump><Client login='" + login + "' pname='R8 " + name + "'>" +
+				"<Domain dom_name='" + domainName + "' displayName='" + domainName + "'>" +
+				"<Hosting fp_adm='" + login + "'><SysUser login='" + login + "'/><Account type='plain' password='pw'/>" +
+				"<IpAddress ip_address='10.9.8.7'/><VirtualDirectory name='/' path='httpdocs'/></Hosting>" +
+				"<DnsRecord type='A' host='" + domainName + ".' ip_val='10.9.8.7'/>" +
+				"<SubDomain name='a.b' display_name='a.b'/><SubDomain name='shop' display_name='shop'/>" +
+				"<DataBase db_name='" + longName + "' db_type='mysql'><DBUser login='u" + name + "' passwd='p'/></DataBase>" +
+				"</Domain></Client></dump>");
+			try
+			{
+				InplaceRestoreEngine engine = newEngine();
+				IDatabaseMappingManager mapping = DatabaseMappingManager.Create(null);
+				RestoreStructure restore = new RestoreStructure(null, directory, engine, mapping);
+				restore.PrepareIpAddressesPairs("<map><shared><ip><source>10.9.8.7</source><destination>127.0.0.1</destination></ip></shared></map>");
+				restore.Do(AdminRestoringFlags.restore_nothing, structure);
+				engine.Finish();
+
+				seen["migrated"] = string.Join(",", new ArrayList(restore.DomainsMigrated).ToArray(typeof(string)) as string[]);
+				seen["hostingIp"] = value("SELECT ip.ip_address FROM hosting h JOIN domains d ON h.dom_id = d.id JOIN ip_addresses ip ON ip.id = h.ip_address_id WHERE d.name = '" + domainName + "'");
+				seen["dnsA"] = value("SELECT GROUP_CONCAT(DISTINCT r.val) FROM dns_recs r JOIN domains d ON r.dns_zone_id = d.dns_zone_id WHERE d.name = '" + domainName + "' AND r.type = 'A' AND r.host = '" + domainName + ".'");
+				seen["subdomains"] = value("SELECT GROUP_CONCAT(s.name) FROM subdomains s JOIN domains d ON s.dom_id = d.id WHERE d.name = '" + domainName + "'");
+				seen["database"] = value("SELECT b.name FROM data_bases b JOIN domains d ON b.dom_id = d.id WHERE d.name = '" + domainName + "'");
+				seen["databaseInDump"] = mapping.GetOriginalDatabaseName("mysql", (string)seen["database"]);
+				seen["databaseUser"] = value("SELECT u.login FROM db_users u JOIN data_bases b ON u.db_id = b.id JOIN domains d ON b.dom_id = d.id WHERE d.name = '" + domainName + "'");
+			}
+			finally
+			{
+				foreach (string sql in new string[] {
+					"DELETE u FROM db_users u JOIN data_bases b ON u.db_id = b.id JOIN domains d ON b.dom_id = d.id WHERE d.name = '" + domainName + "'",
+					"DELETE b FROM data_bases b JOIN domains d ON b.dom_id = d.id WHERE d.name = '" + domainName + "'",
+					"DELETE s FROM subdomains s JOIN domains d ON s.dom_id = d.id WHERE d.name = '" + domainName + "'" })
+				{
+					m_db.query(sql).Dispose();
+				}
+				removeClient(login);
+				string vhost = Path.Combine(psa.getInstance()["HTTPD_VHOSTS_D"], domainName);
+				if (Directory.Exists(vhost))
+					Directory.Delete(vhost, true);
 			}
 			return seen;
 		}

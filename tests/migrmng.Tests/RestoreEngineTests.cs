@@ -66,6 +66,25 @@ namespace migrmng.Tests
 		}
 
 		[Fact]
+		public void StructureIsRestoredParentFirstWithTheIpMapAndTheNameLimits()
+		{
+			string name = unique();
+			Hashtable seen = run("RestoreSmallDump", name, Migrmng.NewDumpDirectory());
+
+			Assert.Equal("r8" + name + ".example", seen["migrated"]);
+			// The site's address and its A record go to the panel address of the IP map.
+			Assert.Equal("127.0.0.1", seen["hostingIp"]);
+			Assert.Equal("127.0.0.1", seen["dnsA"]);
+			// A subdomain comes after the hosting it needs; a dotted name is not one the panel 7.6 takes.
+			Assert.Equal("shop", seen["subdomains"]);
+			// The database name is cut to 32 characters; the dump name is kept for its content.
+			string longName = "db" + name + "_with_a_name_longer_than_the_panel_takes";
+			Assert.Equal(longName.Substring(0, 32), seen["database"]);
+			Assert.Equal(longName, seen["databaseInDump"]);
+			Assert.Equal("u" + name, seen["databaseUser"]);
+		}
+
+		[Fact]
 		public void RolledBackTransactionLeavesNoRowAndNoUtility()
 		{
 			string name = unique();
