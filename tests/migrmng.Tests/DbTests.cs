@@ -145,15 +145,9 @@ namespace migrmng.Tests
 
 		private static string mysql(string args)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mysql", args);
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			using (Process process = Process.Start(info))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				return output.Trim();
-			}
+			string output;
+			Migrmng.Exec("mysql", args, out output);
+			return output.Trim();
 		}
 	}
 }

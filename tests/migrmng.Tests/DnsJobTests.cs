@@ -97,18 +97,7 @@ namespace migrmng.Tests
 		/// </summary>
 		private static string sql(string statements)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mysql", "-h127.0.0.1 -uadmin -ppsaadmin -N -B psa -e \"" + statements + "\"");
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-			using (Process process = Process.Start(info))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				string error = process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				Assert.True(process.ExitCode == 0, error);
-				return output;
-			}
+			return Migrmng.PanelSql(statements);
 		}
 	}
 }

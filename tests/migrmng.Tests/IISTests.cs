@@ -29,12 +29,7 @@ namespace migrmng.Tests
 
 		private static string run(int expected, string dump, params string[] args)
 		{
-			string output;
-			string[] all = new string[args.Length + 1];
-			args.CopyTo(all, 0);
-			all[args.Length] = "--dump-directory=" + dump;
-			Assert.Equal(expected, Migrmng.Run(out output, all));
-			return output;
+			return Migrmng.RunIn(dump, expected, args);
 		}
 
 		private static string tar(string options, string archive)
@@ -156,7 +151,7 @@ namespace migrmng.Tests
 		public void BeforeRestoreRemovesTheMigratedSitesButKeepsSiteOne()
 		{
 			string saved = Migrmng.NewDumpDirectory();
-			copy(IisDir, saved);
+			ForeignMigratorCore.FileUtils.CopyDirectory(IisDir, saved, true);
 			try
 			{
 				string dump = session(null);
@@ -177,17 +172,9 @@ namespace migrmng.Tests
 			finally
 			{
 				Directory.Delete(IisDir, true);
-				copy(saved, IisDir);
+				ForeignMigratorCore.FileUtils.CopyDirectory(saved, IisDir, true);
 			}
 		}
 
-		private static void copy(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
-			foreach (string dir in Directory.GetDirectories(source))
-				copy(dir, Path.Combine(destination, Path.GetFileName(dir)));
-		}
 	}
 }

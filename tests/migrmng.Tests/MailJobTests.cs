@@ -46,13 +46,7 @@ namespace migrmng.Tests
 
 		internal static string Run(string dir, int expected, params string[] args)
 		{
-			string output;
-			string[] all = new string[args.Length + 1];
-			args.CopyTo(all, 0);
-			all[args.Length] = "--dump-directory=" + dir;
-			int code = Migrmng.Run(out output, all);
-			Assert.True(code == expected, string.Join(" ", args) + " gave " + code + ": " + output);
-			return output;
+			return Migrmng.RunIn(dir, expected, args);
 		}
 
 		private string run(params string[] args)
@@ -83,18 +77,7 @@ namespace migrmng.Tests
 		/// </summary>
 		internal static string Sql(string statements)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mysql", "-h127.0.0.1 -uadmin -ppsaadmin -N -B psa -e \"" + statements + "\"");
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-			using (Process process = Process.Start(info))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				string error = process.StandardError.ReadToEnd();
-				process.WaitForExit();
-				Assert.True(process.ExitCode == 0, error);
-				return output.Trim();
-			}
+			return Migrmng.PanelSql(statements).Trim();
 		}
 
 		/// <summary>

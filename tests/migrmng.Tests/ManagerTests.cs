@@ -129,37 +129,19 @@ namespace migrmng.Tests
 		private int runAsNobody(out string output, params string[] args)
 		{
 			string command = "env MONO_IOMAP=all MONO_REGISTRY_PATH=\"" + Path.Combine(Migrmng.Root, "out", "registry") + "\" mono \"" + Path.Combine(Migrmng.Pmm, "migrmng.exe") + "\" " + string.Join(" ", args) + " --dump-directory=" + m_dir;
-			return exec("runuser", "-u nobody -- " + command, out output);
+			return Migrmng.Exec("runuser", "-u nobody -- " + command, out output);
 		}
 
 		private static void chmod(string mode, params string[] paths)
 		{
 			string output;
 			foreach (string path in paths)
-				Assert.Equal(0, exec("chmod", mode + " \"" + path + "\"", out output));
-		}
-
-		private static int exec(string program, string arguments, out string output)
-		{
-			ProcessStartInfo info = new ProcessStartInfo(program, arguments);
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			info.RedirectStandardError = true;
-			using (Process process = Process.Start(info))
-			{
-				System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
-				output = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				output += error.Result;
-				return process.ExitCode;
-			}
+				Assert.Equal(0, Migrmng.Exec("chmod", mode + " \"" + path + "\"", out output));
 		}
 
 		private static int panelCount(string table)
 		{
-			string output;
-			Assert.Equal(0, exec("mariadb", "-h127.0.0.1 -uadmin -ppsaadmin -N -B psa -e \"SELECT COUNT(*) FROM " + table + "\"", out output));
-			return int.Parse(output.Trim());
+			return int.Parse(Migrmng.PanelSql("SELECT COUNT(*) FROM " + table).Trim());
 		}
 
 		private const string AccountsInfo =

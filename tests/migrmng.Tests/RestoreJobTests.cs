@@ -44,26 +44,12 @@ namespace migrmng.Tests
 
 		private static string sql(string statements)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("mysql", "-uroot -N psa -e \"" + statements + "\"");
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			using (Process process = Process.Start(info))
-			{
-				string output = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				return output.Trim();
-			}
+			return Migrmng.PanelSql(statements).Trim();
 		}
 
 		private string run(params string[] args)
 		{
-			string output;
-			string[] all = new string[args.Length + 1];
-			args.CopyTo(all, 0);
-			all[args.Length] = "--dump-directory=" + m_dir;
-			int code = Migrmng.Run(out output, all);
-			Assert.True(code == 0, string.Join(" ", args) + " gave " + code + ": " + output);
-			return output;
+			return Migrmng.RunIn(m_dir, 0, args);
 		}
 
 		/// <summary>
@@ -125,7 +111,7 @@ namespace migrmng.Tests
 		{
 			string iis = Path.Combine(Migrmng.Root, "out", "iis");
 			string saved = Migrmng.NewDumpDirectory();
-			copy(iis, saved);
+			ForeignMigratorCore.FileUtils.CopyDirectory(iis, saved, true);
 			try
 			{
 				prepare();
@@ -141,18 +127,10 @@ namespace migrmng.Tests
 			finally
 			{
 				Directory.Delete(iis, true);
-				copy(saved, iis);
+				ForeignMigratorCore.FileUtils.CopyDirectory(saved, iis, true);
 			}
 		}
 
-		private static void copy(string source, string destination)
-		{
-			Directory.CreateDirectory(destination);
-			foreach (string file in Directory.GetFiles(source))
-				File.Copy(file, Path.Combine(destination, Path.GetFileName(file)), true);
-			foreach (string dir in Directory.GetDirectories(source))
-				copy(dir, Path.Combine(destination, Path.GetFileName(dir)));
-		}
 
 		[Fact]
 		public void StepsRestoreIntoTheGivenClient()

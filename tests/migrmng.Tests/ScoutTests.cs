@@ -17,13 +17,7 @@ namespace migrmng.Tests
 
 		private static string run(int expected, string dumpDirectory, params string[] args)
 		{
-			string output;
-			string[] all = new string[args.Length + 1];
-			args.CopyTo(all, 0);
-			all[args.Length] = "--dump-directory=" + dumpDirectory;
-			int code = Migrmng.Run(out output, all);
-			Assert.True(expected == code, code + ": " + output);
-			return output;
+			return Migrmng.RunIn(dumpDirectory, expected, args);
 		}
 
 		private static string deployAskRemove(params string[] deployArgs)

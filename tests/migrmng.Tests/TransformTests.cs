@@ -86,13 +86,7 @@ namespace migrmng.Tests
 
 		private string run(params string[] args)
 		{
-			string output;
-			string[] all = new string[args.Length + 1];
-			args.CopyTo(all, 0);
-			all[args.Length] = "--dump-directory=" + m_dir;
-			int code = Migrmng.Run(out output, all);
-			Assert.True(code == 0, string.Join(" ", args) + " gave " + code + ": " + output);
-			return output;
+			return Migrmng.RunIn(m_dir, 0, args);
 		}
 
 		private void selectIis()
