@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Xml;
 using Xunit;
 
 namespace migrmng.Tests
@@ -34,15 +35,9 @@ namespace migrmng.Tests
 
 		private static string tar(string options, string archive)
 		{
-			ProcessStartInfo info = new ProcessStartInfo("tar", options + " \"" + archive + "\"");
-			info.UseShellExecute = false;
-			info.RedirectStandardOutput = true;
-			using (Process process = Process.Start(info))
-			{
-				string list = process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
-				return list;
-			}
+			string output;
+			Assert.Equal(0, Migrmng.Exec("tar", options + " \"" + archive + "\"", out output));
+			return output;
 		}
 
 		[Fact]
@@ -129,6 +124,12 @@ namespace migrmng.Tests
 			run(0, dump, "--backup", "--nodownload", "--preserve-dump");
 			run(0, dump, "--download", "--preserve-dump");
 			Assert.Contains("sample.test/ROOT/index.html", tar("tzf", Path.Combine(dump, "Main", "NativeDump", "hosting service", "sample.test.tgz")));
+			// The selection reaches the agent through the transformer: the one site alone is dumped.
+			XmlDocument structure = new XmlDocument();
+			structure.LoadXml(tar("xzOf", Path.Combine(dump, "Main", "NativeDump", "objects", "structure.tgz")));
+			XmlNodeList dumped = structure.SelectNodes("//IISWebService/IISWebServer/@Name");
+			Assert.Equal(1, dumped.Count);
+			Assert.Equal("sample.test", dumped[0].Value);
 		}
 
 		[Fact]

@@ -111,41 +111,6 @@ namespace migrmng.Tests
 			return dir;
 		}
 
-		/// <summary>
-		/// The accounts info --get-accounts prints; the test takes whichever sites the IIS
-		/// stand-in holds at the time.
-		/// </summary>
-		private XmlElement getAccounts()
-		{
-			XmlDocument accounts = new XmlDocument();
-			accounts.LoadXml(run("--get-accounts").Trim());
-			return (XmlElement)accounts.SelectSingleNode("/accountslist/account[@name='IISDomains']");
-		}
-
-		[Fact]
-		public void GetAccountsPrintsTheSitesAsAccountsInfo()
-		{
-			selectIis();
-			XmlElement account = getAccounts();
-			Assert.Equal("true", account.GetAttribute("fake"));
-			Assert.NotEmpty(account.SelectNodes("domain[@name and @selected='false']"));
-		}
-
-		[Fact]
-		public void SelectedSiteAloneIsDumped()
-		{
-			selectIis();
-			XmlNodeList sites = getAccounts().SelectNodes("domain/@name");
-			string site = sites[sites.Count - 1].Value;
-			run("--select-accounts", "--domains=" + site);
-			run("--backup", "--nodownload");
-			XmlDocument structure = new XmlDocument();
-			structure.Load(Path.Combine(extract("NativeDump", "objects/structure.tgz"), "structure.xml"));
-			XmlNodeList dumped = structure.SelectNodes("//IISWebService/IISWebServer/@Name");
-			Assert.Equal(1, dumped.Count);
-			Assert.Equal(site, dumped[0].Value);
-		}
-
 		[Fact]
 		public void TransformWritesTheModelAndTheSiteContent()
 		{
