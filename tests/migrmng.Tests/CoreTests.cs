@@ -95,7 +95,8 @@ namespace migrmng.Tests
 			string target = Path.Combine(m_dir, "target"), link = Path.Combine(m_dir, "link");
 			Directory.CreateDirectory(target);
 			File.WriteAllText(Path.Combine(target, "kept"), "x");
-			System.Diagnostics.Process.Start("ln", "-s \"" + target + "\" \"" + link + "\"").WaitForExit();
+			string output;
+			Migrmng.Exec("ln", "-s \"" + target + "\" \"" + link + "\"", out output);
 			Assert.True(FileUtils.IsReparseDir(link));
 			Assert.False(FileUtils.IsReparseDir(target));
 			Assert.Equal(target, FileUtils.GetReparseDirTarget(link));

@@ -284,8 +284,8 @@ namespace migrmng.Tests
 
 		private static void tar(string args)
 		{
-			using (Process tar = Process.Start("tar", args))
-				tar.WaitForExit();
+			string output;
+			Migrmng.Exec("tar", args, out output);
 		}
 	}
 }

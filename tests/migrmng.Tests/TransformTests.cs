@@ -106,8 +106,8 @@ namespace migrmng.Tests
 			Assert.True(tgz != null, archive + " not in " + dumpFolder + ": " + string.Join(", ", found));
 			string dir = Path.Combine(m_dir, "x" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
-			using (System.Diagnostics.Process tar = System.Diagnostics.Process.Start("tar", "xzf \"" + tgz + "\" -C \"" + dir + "\""))
-				tar.WaitForExit();
+			string output;
+			Migrmng.Exec("tar", "xzf \"" + tgz + "\" -C \"" + dir + "\"", out output);
 			return dir;
 		}
 
