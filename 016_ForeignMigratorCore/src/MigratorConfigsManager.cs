@@ -44,13 +44,20 @@ namespace ForeignMigratorCore
 
 
 		/// <summary>
-		/// Возвращает количество конфигураций; всегда 0.
+		/// Заполняет список именами конфигураций (папок в директории хранения конфигураций).
 		/// </summary>
 		/// <param name="configList">Список конфигураций</param>
-		/// <returns>Всегда 0.</returns>
+		/// <returns>Количество конфигураций.</returns>
 		public static int GetMigratorConfigs( ArrayList configList )
 		{
-			return 0;
+			if( !Directory.Exists( ConfigsDirectory ) )
+				return 0;
+
+			string[] directories = Directory.GetDirectories( ConfigsDirectory );
+			foreach( string directory in directories )
+				configList.Add( Path.GetFileName( directory ) );
+
+			return directories.Length;
 		}
 
 		/// <summary>

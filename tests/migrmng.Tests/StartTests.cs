@@ -26,10 +26,17 @@ namespace migrmng.Tests
 		}
 
 		[Fact]
-		public void GetConfigsReturns()
+		public void GetConfigsListsTheSavedConfigurations()
 		{
-			string output;
-			Assert.Equal(0, Migrmng.Run(out output, "--get-configs", "--dump-directory=" + Migrmng.NewDumpDirectory()));
+			string dump = Migrmng.NewDumpDirectory();
+			Assert.Equal("<?xml version=\"1.0\"?><configslist />", Migrmng.RunIn(dump, 0, "--get-configs"));
+			Migrmng.RunIn(dump, 0, "--deploy-scout", "--system-type=inplace");
+			Migrmng.RunIn(dump, 0, "--deploy-scout", "--system-type=inplace", "--dump-name=second");
+			string both = Migrmng.RunIn(dump, 0, "--get-configs");
+			Assert.Contains("<config><name>Main</name></config>", both);
+			Assert.Contains("<config><name>second</name></config>", both);
+			Migrmng.RunIn(dump, 0, "--remove-scout", "--clear-files", "--dump-name=second");
+			Assert.Equal("<?xml version=\"1.0\"?><configslist><config><name>Main</name></config></configslist>", Migrmng.RunIn(dump, 0, "--get-configs"));
 		}
 
 		[Fact]

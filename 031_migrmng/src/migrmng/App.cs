@@ -860,7 +860,21 @@ namespace migrmng
         }
         public static string GetConfigsXml()
         {
-            return "";
+            ArrayList configs = new ArrayList();
+            MigratorConfigsManager.GetMigratorConfigs(configs);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<?xml version=\"1.0\"?>\n<configslist/>");
+            foreach (string config in configs)
+            {
+                XmlElement configElement = doc.CreateElement("config");
+
+                XmlElement name = doc.CreateElement("name");
+                name.InnerText = config;
+                configElement.AppendChild(name);
+
+                doc.DocumentElement.AppendChild(configElement);
+            }
+            return doc.InnerXml;
         }
 
         public static IMigratorCoreManager GetMigrationManager()
