@@ -73,7 +73,8 @@ namespace CrossSysAgentSup
                         Logger.Info(string.Format("CrossSysAgent::deployScoutToWindowsHost Successfully connected to Network Resource to remote Windows host ({0})", connParams.m_HostName));
                             // The scout returned here is dropped; deployment counts as done once
                             // the connection and version check succeed.
-                            connectToWindowsHost(connParams);
+                            if (null == connectToWindowsHost(connParams))
+                                return false;
                         Logger.Info(string.Format("CrossSysAgent::deployScoutToWindowsHost Successfully connected to  Windows host ({0})", connParams.m_HostName));
                         return true;
                 }
@@ -82,7 +83,8 @@ namespace CrossSysAgentSup
                     // This message is logged even though no network resource was connected in this
                     // branch.
                     Logger.Info(string.Format("CrossSysAgent::deployScoutToWindowsHost Successfully connected to Network Resource to remote Windows host ({0})", connParams.m_HostName));
-                connectToWindowsHost(connParams);
+                if (null == connectToWindowsHost(connParams))
+                    return false;
                     Logger.Info(string.Format("CrossSysAgent::deployScoutToWindowsHost Successfully connected to  Windows host ({0})", connParams.m_HostName));
                     return true;
                 }
