@@ -71,6 +71,7 @@ namespace CrossSysAgentSup
             catch (Exception ex)
             {
                 Logger.Error(ex.ToString());
+                throw;
             }
             finally
             {
