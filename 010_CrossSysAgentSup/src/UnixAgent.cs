@@ -437,7 +437,7 @@ namespace CrossSysAgentSup
 				xmlReader.XmlResolver = null;
 				while( xmlReader.Read() )
 				{
-					if (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name.ToLower() == "client" )
+					while (xmlReader.NodeType == XmlNodeType.Element && xmlReader.Name.ToLower() == "client" )
 					{
 						// ReadOuterXml consumes the whole client subtree and leaves the reader on
 						// the next sibling, so nested elements are not visited again.
