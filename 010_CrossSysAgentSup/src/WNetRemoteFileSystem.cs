@@ -68,6 +68,7 @@ namespace CrossSysAgentSup
 			// connect
             RemoteWinConnection remoteWin = new RemoteWinConnection();
 			remoteWin.ConnectToNetworkResource(connParams, "ADMIN$");
+            m_winConnection = remoteWin;
             m_connParams = connParams;
 			Logger.Logger.Info(string.Format("WNetRemoteFileSystem::WNetRemoteFileSystem successfully connected to host {0}", connParams.m_HostName));
             // WARNING: remote connection not disposed here, due because we need stay connected to host.
