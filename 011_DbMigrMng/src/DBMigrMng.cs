@@ -670,6 +670,7 @@ namespace DbMigrMng
 			catch(Exception e) 
 			{
                 DbLogger.HandleException(e, false, true);
+                throw;
 			}
         }
 
