@@ -681,17 +681,25 @@ namespace DNSMigrMng
 			restore.StartInfo.CreateNoWindow = true;
 			restore.StartInfo.RedirectStandardOutput = true;
 			restore.StartInfo.RedirectStandardError = true;
+			System.Text.StringBuilder errorOutput = new System.Text.StringBuilder();
+			restore.ErrorDataReceived += delegate(object sender, System.Diagnostics.DataReceivedEventArgs e)
+			{
+				if (e.Data != null)
+					errorOutput.AppendLine(e.Data);
+			};
 			
 			DnsLogger.Debug(string.Format("Execute '{0}' with arguments '{1}'", exeFileName, arguments));
 			if (restore.Start())
 			{
-				// Output is read only after exit. A child that fills its redirected output pipe
-				// can block, and then WaitForExit never returns.
+				// Standard error is read asynchronously while standard output is read to its end,
+				// so neither redirected pipe can fill up and block the child.
+				restore.BeginErrorReadLine();
+				string standardOutput = restore.StandardOutput.ReadToEnd();
 				restore.WaitForExit();
 				if (restore.ExitCode != 0)
 				{
 					throw new Exception( 
-						string.Format("Execute '{0} {1}' failed with code {2} [{3}].", exeFileName, arguments, restore.ExitCode, restore.StandardOutput.ReadToEnd() + restore.StandardError.ReadToEnd()));
+						string.Format("Execute '{0} {1}' failed with code {2} [{3}].", exeFileName, arguments, restore.ExitCode, standardOutput + errorOutput.ToString()));
 				}
 			}
 			else
