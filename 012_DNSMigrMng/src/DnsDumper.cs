@@ -87,7 +87,8 @@ namespace DNSMigrMng
         /// <summary>
         /// Scans forward from the reader's current node to the next DnsZone start and collects its
         /// records up to the matching end element. Returns null once the reader is exhausted. The
-        /// reader stays on the end element, so the next call resumes after it.
+        /// reader stays on the end element, or moves past an empty zone element, so the next call
+        /// resumes after it.
         /// </summary>
         public DnsZone NextDnsZone ()
         {
@@ -96,6 +97,11 @@ namespace DNSMigrMng
                 if (DumpReader.NodeType == XmlNodeType.Element && DumpReader.Name == ZONE_ELEMENT)
                 {
                     DnsZone Tmp = new DnsZone(DumpReader.GetAttribute(NAME_ATTR));
+                    if (DumpReader.IsEmptyElement)
+                    {
+                        DumpReader.Read();
+                        return Tmp;
+                    }
                     while (DumpReader.Read())
                     {
                         if (DumpReader.NodeType == XmlNodeType.Element)
