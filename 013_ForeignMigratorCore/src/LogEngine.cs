@@ -35,7 +35,7 @@ namespace ForeignMigratorCore
 				case MigrLogType.CreateLog:
 					// Creates the log folder if it is missing, so the file can be opened.
 					string Directory = Path.GetDirectoryName( path );
-					if( !System.IO.Directory.Exists( Directory ) )
+					if( Directory != null && Directory.Length > 0 && !System.IO.Directory.Exists( Directory ) )
 					{
 						System.IO.Directory.CreateDirectory( Directory );
 					}
