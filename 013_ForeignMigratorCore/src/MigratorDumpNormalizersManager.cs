@@ -48,8 +48,8 @@ namespace ForeignMigratorCore
 				foreach (string transformerLibrary in transformerLibraries)
 				{
 					// Unlike the converter loader, there is no try/catch here. One library that
-					// cannot be loaded makes the exception escape GetNormalizer, and the list is
-					// left partly filled.
+					// cannot be loaded makes the exception escape GetNormalizer, which then drops
+					// the partly filled list so that the next call loads it again.
 					Assembly transformerAssembly = Assembly.LoadFrom(transformerLibrary);
 					// check is IDumpNormalizer interface supported by assembly types
 					Type[] types = transformerAssembly.GetTypes();
@@ -86,7 +86,15 @@ namespace ForeignMigratorCore
 			// or empty the first time.
 			if (m_normalizers == null)
 			{
-				ReadNormalizers();
+				try
+				{
+					ReadNormalizers();
+				}
+				catch
+				{
+					m_normalizers = null;
+					throw;
+				}
 			}
 				
 			// The order in which files and types are listed decides which normalizer wins when
