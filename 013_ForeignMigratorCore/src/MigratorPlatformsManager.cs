@@ -58,6 +58,8 @@ namespace ForeignMigratorCore
 
 			// platforms directory can contain only one level subdirectories with migrator plug-ins
 			// get list of subdirectories
+			try
+			{
 			string[] subDirectiories = Directory.GetDirectories(platformDirectory);
 			foreach (string dir in subDirectiories)
 			{
@@ -65,8 +67,8 @@ namespace ForeignMigratorCore
 				string[] platformLibraries = Directory.GetFiles(dir, zalnotorMigratorLibraryMask);
 				foreach (string platformLibrary in platformLibraries)
 				{
-                    // There is no try/catch around loading. An assembly that cannot be loaded
-                    // makes the exception escape to the caller.
+                    // An assembly that cannot be loaded makes the exception escape to the caller;
+                    // the map is reset first so the next lookup loads again.
                     Assembly platformAssembly = Assembly.LoadFrom(platformLibrary);
 					// check is IMigratorPlatform interface supported by assembly types
 					Type[] types = platformAssembly.GetTypes();
@@ -91,6 +93,12 @@ namespace ForeignMigratorCore
 						}
 					}
 				}
+			}
+			}
+			catch
+			{
+				m_platformMap = null;
+				throw;
 			}
 		}
 
