@@ -49,7 +49,7 @@ namespace ForeignMigratorCore
 			foreach (string transformerLibrary in transformerLibraries)
 			{
 				// There is no try/catch around loading. One broken library aborts the read and
-				// leaves the map partly built, and that map is never rebuilt.
+				// leaves the map partly built; the caller then discards it so it is read again.
 				Assembly transformerAssembly = Assembly.LoadFrom(transformerLibrary);
 				// check is IDumpTransformer interface supported by assembly types
 				Type[] types = transformerAssembly.GetTypes();
@@ -91,7 +91,15 @@ namespace ForeignMigratorCore
 
 			if (m_transformersMap == null)
 			{
-				ReadTransformers();
+				try
+				{
+					ReadTransformers();
+				}
+				catch
+				{
+					m_transformersMap = null;
+					throw;
+				}
 			}
 
 			if (!m_transformersMap.Contains(formatID))
