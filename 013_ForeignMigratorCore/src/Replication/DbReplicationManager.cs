@@ -171,6 +171,10 @@ namespace ForeignMigratorCore.Replication
                                 throw;
                             }
                         }
+                        else
+                        {
+                            throw;
+                        }
                     }
                     else
                     {
