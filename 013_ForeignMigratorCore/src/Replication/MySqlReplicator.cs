@@ -388,7 +388,7 @@ namespace ForeignMigratorCore.Replication
 
                         int foundIndex = find ? useIndex : createIndex;
 
-                        if (foundIndex > 0 && endIndex == -1)
+                        if ((find ? foundIndex > 0 : foundIndex >= 0) && endIndex == -1)
                             buffer.Remove(0,foundIndex);
                         else
                              buffer.Remove(0,(buffer.Length - maxToken));
