@@ -434,7 +434,11 @@ namespace ForeignMigratorCore {
 				}
 				//copy recursively all child nodes
 				for (XmlNode child = srcNode.FirstChild; child != null; child = child.NextSibling) {
-					internalCopyNode(child, clone);
+					if (child.NodeType == XmlNodeType.Element) {
+						internalCopyNode(child, clone);
+					} else {
+						clone.AppendChild(xmlDoc.ImportNode(child, true));
+					}
 				}
 			} catch (Exception e) {
 				Msc.HandleException(e, true, true);
