@@ -25,10 +25,10 @@ namespace ForeignMigratorCore
 
 				case MigrLogType.CreateLog:
 				case MigrLogType.AppendToLog:
-					// Path.GetDirectoryName returns an empty string for a bare file name, and
-					// CreateDirectory throws on that.
+					// Path.GetDirectoryName returns an empty string for a bare file name, so a
+					// directory is only created when the path names one.
 					string dir = Path.GetDirectoryName(path);
-					if (!Directory.Exists(dir))
+					if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
 					{
 						Directory.CreateDirectory(dir);
 					}
