@@ -158,7 +158,7 @@ namespace ForeignMigratorCore.Logger
 		{
 			return new LogData(
 				(LogLevel) dataRow[Columns.m_Level],
-				(string) dataRow[Columns.m_Message],
+				dataRow.IsNull(Columns.m_Message)?null:(string) dataRow[Columns.m_Message],
 				dataRow.IsNull(Columns.m_Details)?null:(string) dataRow[Columns.m_Details],
 				(DateTime) dataRow[Columns.m_Timestamp]
 				);
