@@ -121,6 +121,7 @@ namespace ForeignMigratorCore
 			String dllPattern = String.Format ("*{0}.dll", MigratorPlatformPostfix);
 			// Only DLLs one folder level below Platforms are scanned; DLLs placed directly in
 			// Platforms are ignored.
+			try {
 			String[] subdirectories = Directory.GetDirectories (platformsPath);
 			foreach (String subDirectory in subdirectories) {
 				// find all platform dll in subdirectory
@@ -151,6 +152,11 @@ namespace ForeignMigratorCore
 								}
 						}
 				}
+			}
+			} catch {
+				m_platformMap = null;
+				m_platformsLocation = null;
+				throw;
 			}
 		}
 	}
