@@ -20,12 +20,13 @@ namespace ForeignMigratorCore
             {
                 Process p = prepareProcess(fileName, args, true, true);
                 p.Start();
-                // Waits for exit before reading both redirected streams. Output large enough to
-                // fill a pipe buffer can block the process before it exits.
+                // Reads both redirected streams concurrently before waiting for exit, so output
+                // large enough to fill a pipe buffer is drained while the process runs.
+                var errTask = p.StandardError.ReadToEndAsync();
+                stdOut = p.StandardOutput.ReadToEnd();
+                stdErr = errTask.Result;
                 p.WaitForExit();
                 exitCode = p.ExitCode;
-                stdOut = p.StandardOutput.ReadToEnd();
-                stdErr = p.StandardError.ReadToEnd();
             }
             catch (Exception exc)
             {
