@@ -13,8 +13,8 @@ namespace ForeignMigratorCore
     public abstract class RemoteHostFileSystemBase
     {
         /// <summary>
-        /// Starts as true, and the HostName setter decides the final value. If resolving fails, it
-        /// stays true and ipAddress stays null.
+        /// Starts as true, and the HostName setter decides the final value. If resolving fails, the
+        /// setter logs and rethrows the error; if only the local-address check fails, it stays true.
         /// </summary>
         protected bool workInLocalMachine = true;
         protected IPAddress ipAddress = null;
@@ -288,6 +288,10 @@ namespace ForeignMigratorCore
                 catch (Exception e)
                 {
                     Msc.HandleException(e, false, true);
+                    // Only a name that did not resolve is passed on; a failing check of the local
+                    // addresses keeps the local mode.
+                    if (this.ipAddress == null)
+                        throw;
                 }
             }
         }
