@@ -116,8 +116,7 @@ namespace ForeignMigratorCore.Replication
                     // as an empty database and the run goes on; any other MySQL error is rethrown.
                     if (File.Exists(this.backupFileName)) //создался пустой файл - создана база данных без данных
                     {
-                        // For MS SQL an existing file makes the exception be swallowed silently,
-                        // since there is no else branch here.
+                        // For MS SQL the exception is rethrown even when a file exists.
                         if (m_dataBaseType == "mysql")
                         {
                             var m_mySqlDumpError1049_ = string.Format(m_mySqlDumpError1049, dataBaseName);
@@ -129,6 +128,7 @@ namespace ForeignMigratorCore.Replication
                             }
                             else throw;
                         }
+                        else throw;
                     }
                     else
                     {
