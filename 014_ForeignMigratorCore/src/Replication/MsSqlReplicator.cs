@@ -32,13 +32,16 @@ namespace ForeignMigratorCore.Replication
 			{
 				//хороший вариант би если вторая машина является дочерней для первой - примонтировать директорию и пересохранить
 				Initialize(true);
-				var location = Path.Combine(m_msSQLDataPath, Path.GetFileName(BackupFileName));
+				var location = m_msSQLDataPath == null
+					? BackupFileName
+					: Path.Combine(m_msSQLDataPath, Path.GetFileName(BackupFileName));
 
 				var backCommand =
 					new SqlCommand("BACKUP DATABASE [" + escapeName(DataBaseName) + "] TO DISK='" + escapeLiteral(location) + "'", m_sqlConnection) { CommandTimeout = 36000 };
 				backCommand.ExecuteNonQuery();
 
-                FileUtils.MoveFile(location, BackupFileName);
+                if (location != BackupFileName)
+                    FileUtils.MoveFile(location, BackupFileName);
 			}
 			catch (Exception e)
 			{
@@ -92,10 +95,11 @@ namespace ForeignMigratorCore.Replication
                         // logical name with its old extension, inside this server's data folder.
                         // For example, logical name Shop_log and physical name X:\old\shop_log.ldf
                         // give <data>\Shop_log.ldf.
+                        // Without a known data folder the file stays in its old folder.
                         if (restoreDataString != null) restoreDataString += ", ";
                         var logicalName = rdr.GetString(nameOrdinal);
                         var physicalName = rdr.GetString(physicalNameOrdinal);
-                        var newPhysicalName = Path.Combine(m_msSQLDataPath, logicalName + Path.GetExtension(physicalName));
+                        var newPhysicalName = Path.Combine(m_msSQLDataPath ?? Path.GetDirectoryName(physicalName), logicalName + Path.GetExtension(physicalName));
                         restoreDataString = restoreDataString +
                                             "MOVE '" + escapeLiteral(logicalName) + "' TO '" + escapeLiteral(newPhysicalName) + "'";
                     }
