@@ -50,6 +50,7 @@ namespace ForeignMigratorCore.Replication
                 startInfo.RedirectStandardError = true;
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
+                startInfo.EnvironmentVariables["MYSQL_PWD"] = UserPassword ?? string.Empty;
 
                 var processOk = process1.Start();
                 if (!processOk) throw new Exception("Unable to start process mysqldump.exe");
@@ -101,6 +102,7 @@ namespace ForeignMigratorCore.Replication
                 startInfo.RedirectStandardError = true;
                 startInfo.UseShellExecute = false;
                 startInfo.CreateNoWindow = true;
+                startInfo.EnvironmentVariables["MYSQL_PWD"] = UserPassword ?? string.Empty;
                 FileLog.AddLog(m_commandLine);
                 FileLog.AddLog(maskPassword(m_commandArg));
                 var processOk = process1.Start();
@@ -144,8 +146,8 @@ namespace ForeignMigratorCore.Replication
 
                 this.m_commandLine = toolPath("mysqldump");
                 // Only "--database" is passed bare. Every other value goes through quoteArgument,
-                // so spaces or quotes in a password or path stay in one argument.
-                this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--password=" + UserPassword) + " " + quoteArgument("--port=" + ConnectionPort) + " "+ addOption +" --database "
+                // so spaces or quotes in a login or path stay in one argument.
+                this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--port=" + ConnectionPort) + " "+ addOption +" --database "
                     + quoteArgument("--result-file=" + BackupFileName) + " " + quoteArgument(DataBaseName);
             }
             else
@@ -153,7 +155,7 @@ namespace ForeignMigratorCore.Replication
                 this.m_commandLine = toolPath("mysql");
                 // The restore gives mysql no database; the dump's own CREATE DATABASE and USE
                 // statements choose the target.
-                this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--password=" + UserPassword) + " " + quoteArgument("--port=" + ConnectionPort) +
+                this.m_commandArg = quoteArgument("--host=" + HostName) + " " + quoteArgument("--user=" + UserLogin) + " " + quoteArgument("--port=" + ConnectionPort) +
                                    " --execute " + quoteArgument("source " + BackupFileName);
             }
         }
@@ -181,7 +183,7 @@ namespace ForeignMigratorCore.Replication
         {
             if (string.IsNullOrEmpty(commandArg) || string.IsNullOrEmpty(UserPassword))
                 return commandArg;
-            // Matches the exact quoted form built in Initialize; a different format there would
+            // Matches the exact quoted form of --password=value; a different format would
             // let the password reach the log.
             return commandArg.Replace(" " + quoteArgument("--password=" + UserPassword), " --password=***");
         }
@@ -299,9 +301,40 @@ namespace ForeignMigratorCore.Replication
             long useDbPosition;
 
             this.getDbCreationSqlStatements(out createDbPosition, out createDbStatement, out useDbStatement, out useDbPosition);
+            string createDbOriginStatement = createDbStatement;
+            string useDbOriginStatement = useDbStatement;
             createDbStatement = this.modifySqlStatement(createDbStatement);
             useDbStatement = this.modifySqlStatement(useDbStatement);
-            this.writeModifiedSqlStatments(createDbStatement, createDbPosition, useDbStatement, useDbPosition);
+            if (this.DataBaseNameForRestore.Length > this.DataBaseName.Length)
+                this.rewriteSqlStatements(createDbOriginStatement, createDbStatement, createDbPosition, useDbOriginStatement, useDbStatement, useDbPosition);
+            else
+                this.writeModifiedSqlStatments(createDbStatement, createDbPosition, useDbStatement, useDbPosition);
+        }
+
+        private void rewriteSqlStatements(string oldCreate, string newCreate, long createPos, string oldUse, string newUse, long usePos)
+        {
+            int afterCreate = (int)createPos + Encoding.UTF8.GetByteCount(oldCreate);
+            int afterUse = (int)usePos + Encoding.UTF8.GetByteCount(oldUse);
+            if (createPos < 0 || usePos < afterCreate)
+                throw new ArgumentException("useDbStatement");
+            string tempFileName = this.BackupFileName + ".tmp";
+            using (var source = new FileStream(this.BackupFileName, FileMode.Open, FileAccess.Read, FileShare.None))
+            using (var target = new FileStream(tempFileName, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                // The statements stand at the start of the dump, so only that part is held in memory.
+                byte[] head = new byte[afterUse];
+                if (source.Read(head, 0, afterUse) != afterUse)
+                    throw new ArgumentException("useDbStatement");
+                byte[] createBytes = Encoding.UTF8.GetBytes(newCreate);
+                byte[] useBytes = Encoding.UTF8.GetBytes(newUse);
+                target.Write(head, 0, (int)createPos);
+                target.Write(createBytes, 0, createBytes.Length);
+                target.Write(head, afterCreate, (int)usePos - afterCreate);
+                target.Write(useBytes, 0, useBytes.Length);
+                source.CopyTo(target);
+            }
+            File.Delete(this.BackupFileName);
+            File.Move(tempFileName, this.BackupFileName);
         }
 
         private void getDbCreationSqlStatements(out long createDbPosition, out string createDbStatement, out string useDbStatement, out long useDbPosition)
@@ -381,7 +414,7 @@ namespace ForeignMigratorCore.Replication
 
                         // When a match was seen without its ';', the buffer is kept from the match
                         // on, so the statement can be finished with the next chunk.
-                        if (searchPosition > 0 && createEnd == -1)
+                        if ((searchPosition > 0 || createPosition == 0) && createEnd == -1)
                         {
                             testString.Remove(0, searchPosition);
                         }
@@ -422,7 +455,7 @@ namespace ForeignMigratorCore.Replication
             var createDbBuilder = new StringBuilder(createDbStatement);
             // Replaces only the backtick-quoted name. When the new name is shorter, the gap is
             // filled with ';' so the file keeps its length; for example, "shop" to "sh" adds ";;".
-            // A longer new name overwrites the bytes that follow.
+            // A longer new name makes the statements longer, so the file is rewritten to fit them.
             createDbBuilder.Replace("`" + this.DataBaseName + "`", "`" + this.DataBaseNameForRestore + "`");
             // Fix sql file size
             for (int i = 0; i < this.DataBaseName.Length - this.DataBaseNameForRestore.Length; i++)
