@@ -400,7 +400,7 @@ namespace ForeignMigratorCore
       char[] chars = new char[bytes.Length/2];
       for (int i = 0; i < bytes.Length/2; i++)
       {
-        chars[i] = (char)bytes[i*2];
+        chars[i] = (char)(bytes[i*2] | (bytes[i*2+1] << 8));
       }
       return new string(chars);
     }
