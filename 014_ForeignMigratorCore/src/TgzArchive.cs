@@ -50,7 +50,7 @@ namespace ForeignMigratorCore
 			{
 				FileLog.AddLog ("TgzArchive: Tar archive was not closed !!!");
 				s_tarArchiveType.InvokeMember ("CloseArchive", 
-					BindingFlags.Instance | BindingFlags.Public, 
+					BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod, 
 					null, m_tarArchive, null);
 				m_tarArchive = null;
 			}
