@@ -524,9 +524,15 @@ namespace ForeignMigratorCore
 			{
 				// CreateNode already appends the copy to cloneParent, so callers get a node that
 				// is attached.
+				if (!(srcNode is XmlElement))
+				{
+					curNode = xmlDoc.ImportNode(srcNode,true);
+					cloneParent.AppendChild(curNode);
+					return curNode;
+				}
 				curNode = CreateNode(srcNode.Name,cloneParent);
-				// Attributes are rebuilt by name and value only; a child that is text becomes an
-				// element named "#text", since CreateNode always makes elements.
+				// Attributes are rebuilt by name and value only; children that are not elements,
+				// such as text, are imported as they are.
 				foreach ( XmlAttribute attr in srcNode.Attributes)
 				{
 					AddAttribute(curNode,attr.Name,attr.Value);
