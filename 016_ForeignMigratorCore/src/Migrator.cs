@@ -43,12 +43,11 @@ namespace ForeignMigratorCore
 					foreach(Type trnType in restoreAssembly.GetTypes())
 					{
 						// Check whether our class implements IMigratorRestore interface.
-						if (trnType.GetInterface("IMigratorRestore") != null)
+						if (trnType.GetInterface("IMigratorRestore") != null && !trnType.IsAbstract)
 						{
 							// Implementing types need a public parameterless constructor; an
-							// abstract class or an interface that inherits IMigratorRestore also
-							// matches the check and makes CreateInstance throw, ending the scan of
-							// that assembly.
+							// abstract class or an interface that inherits IMigratorRestore is
+							// skipped.
 							restore = (IMigratorRestore)Activator.CreateInstance(trnType);
 							restores.Add(restore);
 						}
@@ -90,7 +89,7 @@ namespace ForeignMigratorCore
 					foreach(Type trnType in restoreAssembly.GetTypes())
 					{
 						// Check whether our class implements IMigratorRestore interface.
-						if (trnType.GetInterface("IMigratorRestore") != null)
+						if (trnType.GetInterface("IMigratorRestore") != null && !trnType.IsAbstract)
 						{
 							// Managers rejected by IsDumpFormatSupported are created and then
 							// dropped, so constructors should have no side effects.
@@ -198,12 +197,13 @@ namespace ForeignMigratorCore
 				return;
 
 			string trnPattern = String.Format("*{0}*.dll", MigratorTransformerSuffix);
-			// Files are loaded without a try block, so one bad transformer assembly aborts the
-			// whole scan and leaves the map partly filled.
+			// A transformer assembly that fails to load is logged and skipped, so the rest of the
+			// scan continues.
 			string[] transformers = Directory.GetFiles(transfoDir, trnPattern);
 
 			foreach (string transformerFile in transformers)
 			{
+				try {
 				Assembly transformerAssembly = AssemblyLoader.LoadAssembly(transformerFile);
 				Logger.Logger.Info(string.Format("MigratorTransformersManager::ReadTransformers assembly=({0})", transformerAssembly.FullName));
 				foreach(Type trnType in transformerAssembly.GetTypes())
@@ -234,6 +234,8 @@ namespace ForeignMigratorCore
 						}
 					} //if IDumpTransformer
 				} //foreach trnType
+				} catch(Exception err)
+				{Logger.Logger.Error("MigratorTransformersManager::ReadTransformers Error:" + err.ToString());}
 			} //end /foreach assembly.dll
 		}
 		
