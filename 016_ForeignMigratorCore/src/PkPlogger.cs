@@ -295,8 +295,8 @@ namespace ForeignMigratorCore
 		/// <param name="result">Хеш таблица, содержащая результат отсылки статистики о миграции.</param>
 		public PkPCommandResult( Hashtable result ) : base()
 		{
-			// Keys missing from the response are not added. DumpToLog expects all three, so it
-			// throws on a response that lacks one.
+			// Keys missing from the response are not added. DumpToLog logs a missing one as an
+			// empty value.
 			if( null != result["resultCode"] )
 				Add( "resultCode", result["resultCode"] );
 			if( null != result["resultDesc"] )
@@ -312,9 +312,9 @@ namespace ForeignMigratorCore
 		{
 			FileLog.AddLog( "Report migration result:" );
 			FileLog.AddLog( "{" );
-			FileLog.AddLog( "resultCode: " + this["resultCode"].ToString() );
-			FileLog.AddLog( "resultDesc: " + this["resultDesc"].ToString() );
-			FileLog.AddLog( "detailResultCode: " + this["detailResultCode"].ToString() );
+			FileLog.AddLog( "resultCode: " + this["resultCode"] );
+			FileLog.AddLog( "resultDesc: " + this["resultDesc"] );
+			FileLog.AddLog( "detailResultCode: " + this["detailResultCode"] );
 			FileLog.AddLog( "}" );
 		}
 	}
