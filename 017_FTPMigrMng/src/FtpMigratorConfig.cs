@@ -149,6 +149,8 @@ namespace FTPMigrMng
 							{
 								foreach(XmlNode n in ftpProvidersNode.ChildNodes)
 								{
+									if(n.NodeType!=XmlNodeType.Element)
+										continue;
 									Hashtable h=new Hashtable();
 									foreach(XmlAttribute attr in n.Attributes)
 									{
