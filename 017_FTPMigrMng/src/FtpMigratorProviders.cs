@@ -253,6 +253,12 @@ namespace FTPMigrMng
 				ret.MaxSimultaneousConnections=int.Parse(reader.GetAttribute(FtpDumper.MAX_CONNECTIONS));
 				ret.MaxDownloadBandwidth=long.Parse(reader.GetAttribute(FtpDumper.MAX_BANDWIDTH));
 				ret.DumpFolder=reader.GetAttribute(FtpDumper.DUMPPATH);
+				if(reader.IsEmptyElement)
+				{
+					// Moves past the self-closed element, so that NextDomain does not return it again.
+					reader.Read();
+					return ret;
+				}
 				// Holds the enclosing FtpUser so that folder elements attach to it. Folders read
 				// while no user is open are dropped.
 				FtpUser user=null;
