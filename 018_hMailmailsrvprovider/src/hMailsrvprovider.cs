@@ -589,6 +589,7 @@ namespace hMailmailsrvprovider
                                 parentId.Add(folderId, folderParentId);
                             }
 
+                            Hashtable folderNames = (Hashtable)imapFolders.Clone();
                             foreach (Int32 folderSingle in parentId.Keys)
                             {
                                 Int32 ParentFolderId = (Int32)parentId[folderSingle];
@@ -596,11 +597,11 @@ namespace hMailmailsrvprovider
                                 {
                                     if (imapFolders[folderSingle].ToString() == String.Empty)
                                     {
-                                        imapFolders[folderSingle] = imapFolders[ParentFolderId].ToString();
+                                        imapFolders[folderSingle] = folderNames[ParentFolderId].ToString();
                                     }
                                     else
                                     {
-                                        imapFolders[folderSingle] = imapFolders[ParentFolderId].ToString() + (char)'\\' + imapFolders[folderSingle].ToString();
+                                        imapFolders[folderSingle] = folderNames[ParentFolderId].ToString() + (char)'\\' + imapFolders[folderSingle].ToString();
                                     }
                                     if (!parentId.ContainsKey(ParentFolderId)) break;
                                     ParentFolderId = (Int32)parentId[ParentFolderId];
