@@ -98,7 +98,7 @@ namespace IISMigrTool
                         {
                             // A handler path not ending in ".exe" is taken as an ISAPI module; if
                             // several php maps exist, the last one sets both flags.
-                            isIsapi = Path.GetExtension(phpPath) != ".exe";
+                            isIsapi = !string.Equals(Path.GetExtension(phpPath), ".exe", StringComparison.OrdinalIgnoreCase);
                        
                             phpVersion = PHPHelper.GetPHPVersion(phpPath);
                         }
