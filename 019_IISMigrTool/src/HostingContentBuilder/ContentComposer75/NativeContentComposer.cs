@@ -101,6 +101,7 @@ namespace IISMigrTool.HostingContentBuilder.ContentComposer75
 					catch (Exception exc)
 					{
 						Logger.IgnoreError(exc);
+						deleteDirectory(Path.Combine(m_domainsContentRootDir, currentDomainName));
 					}
 				}
 			}
@@ -233,7 +234,7 @@ namespace IISMigrTool.HostingContentBuilder.ContentComposer75
 			// The processed-directory and physical-directory sets start over for each domain. The
 			// same dictionary instance is registered in DirectoryMapping under the domain name, so
 			// the copies below fill that mapping entry.
-			m_processedDirs.Clear();
+			m_processedDirs = new StringDictionary();
             m_allProcessedPhysicalDirs.Clear();
 			m_directoryMapping.Add(m_currentDomainName, m_processedDirs);
 			string domainDstDir = Path.Combine(m_domainsContentRootDir, m_currentDomainName);
