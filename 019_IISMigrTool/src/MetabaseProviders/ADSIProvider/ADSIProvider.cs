@@ -18,7 +18,7 @@ namespace IISMigrTool.MetabaseProviders.ADSIProvider
 
 		public ADsObject(ActiveDs.IADs iads)
 		{
-			m_iads = iads;
+			m_iads = (iads is ADsObject) ? ((ADsObject)iads).m_iads : iads;
 		}
 
 		public string ADsPath
