@@ -96,7 +96,7 @@ namespace IISMigrTool.MetabaseProviders.DSProvider
 	}
 
 	/// <summary>
-	/// Enumeration yields property names. The enumerator is created only by the path constructor.
+	/// Enumeration yields property names. The enumerator is created by both constructors.
 	/// </summary>
 	class DSObject : DSEntry, IISObject
 	{
@@ -112,6 +112,7 @@ namespace IISMigrTool.MetabaseProviders.DSProvider
 		public DSObject(IISProvider provider, DirectoryEntry entry) : base(entry)
 		{
 			m_provider = provider;
+			m_enumerator = m_entry.Properties.PropertyNames.GetEnumerator();
 		}
 
 		public IISProvider Provider
