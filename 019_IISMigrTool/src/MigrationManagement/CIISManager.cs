@@ -255,15 +255,14 @@ namespace IISMigrTool.MigrationManagement
 
             foreach (IISWebServer domain in webService.GetWebServers())
             {
-                // Hashtable.Add throws on a duplicate key. Two sites with the same domain name
-                // after lower-casing and trimming stop the whole method before anything is
-                // removed.
-                webDomains.Add(domain.GetDomainName().ToLower().Trim(), domain);
+                // When two sites share the same domain name after lower-casing and trimming,
+                // the last one listed is kept.
+                webDomains[domain.GetDomainName().ToLower().Trim()] = domain;
             }
 
             foreach (IISFtpServer domain in ftpService.GetFtpServers())
             {
-                ftpDomains.Add(domain.GetDomainName().ToLower().Trim(), domain);
+                ftpDomains[domain.GetDomainName().ToLower().Trim()] = domain;
             }
             // The pool list maps a pool name to the list of domains that use it. Pools that no
             // site uses are dropped next, so later only the pools emptied by this run get deleted.
