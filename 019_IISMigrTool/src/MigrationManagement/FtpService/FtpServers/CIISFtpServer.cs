@@ -89,8 +89,8 @@ namespace IISMigrTool.MigrationManagement.FtpService.FtpServers
 				string serverBinding = GetPropertyValue(SERVER_BINDINGS, i).ToString();
 				string[] chunks = serverBinding.Split(":".ToCharArray());
 				// Empty host parts, as in "ip:21:", are skipped. A binding with fewer than two
-				// colons throws here, and a repeated host name makes Add throw.
-				if (chunks[2].Length != 0)
+				// colons throws here, and a repeated host name is kept only once.
+				if (chunks[2].Length != 0 && !hosts.ContainsKey(chunks[2]))
 				{
 					hosts.Add(chunks[2], null);
 				}
