@@ -93,6 +93,13 @@ namespace IISMigrTool.MigrationManagement.WebService.WebServers
 				m_domainName = serverComment;
 			}
 		}
+		catch(ArgumentException) {
+			SortedList hostHeaders = getHostHeaders();
+			if(hostHeaders.Count > 0)
+				m_domainName = (string)hostHeaders.GetKey(0);
+			else
+				m_domainName = serverComment;
+		}
 		}
 		
 		return m_domainName;
