@@ -26,7 +26,7 @@ namespace Legacy11
                 var reservedHandle = mutex.Handle;
                 if (reservedHandle != IntPtr.Zero)
                 {
-                    Handle.CloseHandle(reservedHandle);
+                    mutex.SafeWaitHandle.Dispose();
                 }
                 mutex.Handle = handle;
                 return mutex;
@@ -58,7 +58,7 @@ namespace Legacy11
                 var reservedHandle = waitHandle.Handle;
                 if (reservedHandle != IntPtr.Zero)
                 {
-                    Handle.CloseHandle(reservedHandle);
+                    waitHandle.SafeWaitHandle.Dispose();
                 }
 
                 var handle = Event.CreateEvent(
