@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
+using System.Security.Cryptography;
+using System.Text;
 using MailMsgMigrMng;
 using Translator = MailMsgMigrMng.Translator;
 using Microsoft.Win32;
@@ -160,6 +162,21 @@ namespace MailAccountRestoreBase
         #endregion
         #region constants
         protected const string DEFAULT_PWD = @"MailPassword";
+
+        private static string generateClientPassword()
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            RandomNumberGenerator rng = RandomNumberGenerator.Create();
+            StringBuilder sb = new StringBuilder();
+            byte[] b = new byte[1];
+            while (sb.Length < DEFAULT_PWD.Length)
+            {
+                rng.GetBytes(b);
+                if (b[0] < 256 - 256 % chars.Length)
+                    sb.Append(chars[b[0] % chars.Length]);
+            }
+            return sb.ToString();
+        }
         #endregion
         #region features
         protected override string doGetMailAccountsFromZalnotor(string ClientAccount)
@@ -423,17 +440,18 @@ namespace MailAccountRestoreBase
                         // whole loop.
                         InTransaction = true;
                         MailLogger.Debug(string.Format("Set client '{0}'.", zalnotorClient));
-                        // If the client does not exist yet, it is created with DEFAULT_PWD and its
-                        // own name as the third argument. If creation also fails, an exception is
-                        // thrown, which rolls back this domain.
+                        // If the client does not exist yet, it is created with a randomly generated
+                        // password and its own name as the third argument. If creation also fails, an
+                        // exception is thrown, which rolls back this domain.
                         if (! eng.SetMailClientAccount(ObjectMigrationStage.Init, zalnotorClient))
                         {
                             MailLogger.Debug(string.Format("Set client failed. Try to create it.", zalnotorClient));
-                            if (!eng.SetNewMailClient(ObjectMigrationStage.Init, zalnotorClient, DEFAULT_PWD, zalnotorClient))
+                            string clientPwd = generateClientPassword();
+                            if (!eng.SetNewMailClient(ObjectMigrationStage.Init, zalnotorClient, clientPwd, zalnotorClient))
                             {
                                 throw new Exception(string.Format("Restore engine set client '{0}' failed!", zalnotorClient));
                             }
-                            LogNewClient(zalnotorClient, DEFAULT_PWD);
+                            LogNewClient(zalnotorClient, clientPwd);
                         }
 
                         bool alreadyMigrated = false;
