@@ -809,6 +809,9 @@ namespace MailEnablemailsrvprovider
                         if ((int)loginClass.InvokeMember("GetLogin", BindingFlags.InvokeMethod, null, login, null) != 1)
                         {
                             loginClass.InvokeMember("Password", BindingFlags.SetProperty, null, login, new Object[1] { AccountMng[n].UserPassword });
+                            loginClass.InvokeMember("Account", BindingFlags.SetProperty, null, login, new Object[1] { AccountMng[n].DomainName });
+                            loginClass.InvokeMember("Rights", BindingFlags.SetProperty, null, login, new Object[1] { "USER" });
+                            loginClass.InvokeMember("Status", BindingFlags.SetProperty, null, login, new Object[1] { 1 });
                             if ((int)loginClass.InvokeMember("AddLogin", BindingFlags.InvokeMethod, null, login, null) != 1)
                                 throw new MailSrvProviderException(String.Format("Failed to create {0} login", AccountMng[n].DisplayName));
                             else
@@ -820,6 +823,10 @@ namespace MailEnablemailsrvprovider
                         // An existing mailbox is left as it is and only logged.
                         if ((int)mailboxClass.InvokeMember("GetMailbox", BindingFlags.InvokeMethod, null, mailbox, null) != 1)
                         {
+                            mailboxClass.InvokeMember("Status", BindingFlags.SetProperty, null, mailbox, new Object[1] { 1 });
+                            mailboxClass.InvokeMember("RedirectStatus", BindingFlags.SetProperty, null, mailbox, new Object[1] { 0 });
+                            mailboxClass.InvokeMember("Size", BindingFlags.SetProperty, null, mailbox, new Object[1] { 0 });
+                            mailboxClass.InvokeMember("Limit", BindingFlags.SetProperty, null, mailbox, new Object[1] { (int)AccountMng[n].MailQuota });
                             if ((int)mailboxClass.InvokeMember("AddMailbox", BindingFlags.InvokeMethod, null, mailbox, null) != 1)
                                 throw new MailSrvProviderException(String.Format("Failed to create {0} mailbox", AccountMng[n].DisplayName));
                             else
