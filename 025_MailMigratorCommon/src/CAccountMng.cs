@@ -86,8 +86,10 @@ namespace MailMigratorCommon
                         System.Xml.XmlTextReader XmlReader = new System.Xml.XmlTextReader (Reader);
                         XmlReader.XmlResolver = null;
                         String DomainName = null;
-                        while (XmlReader.Read())
+                        bool Advanced = false;
+                        while (Advanced || XmlReader.Read())
                         {
+                            Advanced = false;
                             if (XmlReader.NodeType==System.Xml.XmlNodeType.Element)
                             {
                                 switch (XmlReader.Name)
@@ -100,6 +102,7 @@ namespace MailMigratorCommon
                                             continue;
                                         CMailAccount MailAccount = new CMailAccount(XmlReader.GetAttribute("name"), String.Empty, DomainName);
                                         MailAccount.readMailListDataFromZalnotorDump(XmlReader.ReadOuterXml());
+                                        Advanced = true;
                                         this.Add(MailAccount);
                                         break;
                                     case "MailBox":
@@ -107,6 +110,7 @@ namespace MailMigratorCommon
                                         {
                                             CMailAccount MailAccount1 = new CMailAccount(XmlReader.GetAttribute("mail_name"), String.Empty, DomainName);
                                             MailAccount1.readMailBoxDataFromZalnotorDump(XmlReader.ReadOuterXml());
+                                            Advanced = true;
                                             this.Add(MailAccount1);
                                         }
                                         break;
