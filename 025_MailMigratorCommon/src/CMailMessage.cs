@@ -190,11 +190,12 @@ namespace MailMigratorCommon
 			if (HasUID)
 			{
 				string NewName = this.UID;
-				for (int i=0; i<System.IO.Path.InvalidPathChars.Length; i++)
+				char[] InvalidChars = System.IO.Path.GetInvalidFileNameChars();
+				for (int i=0; i<InvalidChars.Length; i++)
 				{
-					if (NewName.IndexOf (System.IO.Path.InvalidPathChars[i])>=0)
-						NewName = NewName.Replace(System.IO.Path.InvalidPathChars[i], DefaultChar);
-				}// for (int i=0; i<System.IO.Path.InvalidPathChars.Length; i++)
+					if (NewName.IndexOf (InvalidChars[i])>=0)
+						NewName = NewName.Replace(InvalidChars[i], DefaultChar);
+				}// for (int i=0; i<InvalidChars.Length; i++)
 				return NewName;
 			}//if (HasUID)
 
