@@ -742,9 +742,8 @@ namespace MailMigratorCommon
 
 		public override int GetHashCode ()
 		{
-			// The hash uses UserNameWithDomain, which keeps case, while Equals ignores case, so
-			// accounts that differ only in case may fall into different hash buckets.
-			return this.UserNameWithDomain.GetHashCode ();
+			// The hash uses UserNameWithDomain lowercased, matching the case-insensitive Equals.
+			return this.UserNameWithDomain.ToLower ().GetHashCode ();
 		}
 
 		public string	MailListAdminMail
