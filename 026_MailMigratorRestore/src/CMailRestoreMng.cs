@@ -358,6 +358,10 @@ namespace MailMigratorRestore
 			}
 			catch ( Exception error )
 			{
+				if ( !canContinueRestore ( error ) )
+				{
+					throw;
+				}
 				MailLogger.Info ( String.Format ( "Can not read message {0} for account {1}",
 					processed, MailAccount.UserName ) );
 				failed++;
@@ -518,8 +522,9 @@ namespace MailMigratorRestore
 				// ProcessRestoreAccounts passes false and restores accounts itself.
 				if ( m_doRestoreAccounts && DumperReader != null )
 				{
-					AccountMng.LoadFrom ( DumperReader.GetAccountList () );
-					RestoreAccounts ( dumpDesc, AccountMng );
+					CAccountMng dumpAccounts = new CAccountMng ();
+					dumpAccounts.LoadFrom ( DumperReader.GetAccountList () );
+					RestoreAccounts ( dumpDesc, dumpAccounts );
 				}
 			}
 
@@ -566,7 +571,7 @@ namespace MailMigratorRestore
 				return;
 
 			MailLogger.Debug ( "CMailRestoreMng::LoadAccountsFromDump" );
-			if (!ProcessXmlCommand ( dumpDesc, null, true ))
+			if (!ProcessXmlCommand ( dumpDesc, null, false ))
 				return;
 			loadAccountsInfo ();
 		}
