@@ -76,9 +76,11 @@ namespace MailMsgMigrMng
 						XmlReader.XmlResolver = null;
 
 						string	domainName = null;
+						bool	nodeRead = false;
 
-						while( XmlReader.Read())
+						while( nodeRead || XmlReader.Read())
 						{
+							nodeRead = false;
 							MailLogger.Debug( XmlReader.NodeType.ToString(), XmlReader.Name);
 
 							if( XmlReader.NodeType == XmlNodeType.Element)
@@ -95,6 +97,7 @@ namespace MailMsgMigrMng
 											// Parse mail-list node
 											CMailAccount MailList = new CMailAccount( XmlReader.GetAttribute("name"), string.Empty, domainName);
 											MailList.readMailListDataFromZalnotorDump( XmlReader.ReadOuterXml());
+											nodeRead = true;
 											Add( MailList);
 										}
 										break;
@@ -104,6 +107,7 @@ namespace MailMsgMigrMng
 											// Parse mail-box node
 											CMailAccount MailBox = new CMailAccount( XmlReader.GetAttribute("mail_name"), string.Empty, domainName);
 											MailBox.readMailBoxDataFromZalnotorDump( XmlReader.ReadOuterXml());
+											nodeRead = true;
 											Add( MailBox);
 										}
 										break;
