@@ -718,9 +718,8 @@ namespace MailMsgMigrMng
 		/// </summary>
 		public override int GetHashCode()
 		{
-			// The hash uses the full address, but Equals compares user names case-insensitively,
-			// so equal accounts can hash differently when the case differs.
-			return this.UserNameWithDomain.GetHashCode();
+			// The hash uses the lower-cased full address, matching the case-insensitive Equals.
+			return this.UserNameWithDomain.ToLower().GetHashCode();
 		}
 		#region MailList related interface
 
