@@ -174,6 +174,9 @@ namespace MailMsgMigrMng
 					if( validPathName.IndexOf( Path.InvalidPathChars[i]) >= 0)
 						validPathName = validPathName.Replace( Path.InvalidPathChars[i], DefaultChar);
 				}
+				char[] fileNameChars = { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar, Path.VolumeSeparatorChar, '*', '?' };
+				foreach( char fileNameChar in fileNameChars)
+					validPathName = validPathName.Replace( fileNameChar, DefaultChar);
 				return validPathName;
 			}
 			return string.Empty;
