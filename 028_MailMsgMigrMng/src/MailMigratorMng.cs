@@ -984,6 +984,8 @@ namespace MailMsgMigrMng
 				MailLogger.HandleException(e, false, true);
 				MailLogger.Info(String.Format("Cannot restore messages (from {0}) for account {1}", msg_num, MailAccount.DisplayName));
 				error_num++;
+				if (e is MailSrvProviderUserBreakException)
+					throw;
 			}
 			finally
 			{
