@@ -125,7 +125,7 @@ namespace DraraNix
             using (psaobsolete.PSAMySQLRecordSet rs = psaDb.query("SELECT 1-COUNT(*) FROM misc WHERE param='send_announce'"))
             {
                 if (rs.next())
-                    arrInfo["receiveInfo"] = true;
+                    arrInfo["receiveInfo"] = (Convert.ToInt32(rs[0]) == 1);
             }
             // This assumes arrInfo already holds ArrayLists under "ips" and "macs".
             foreach (string ip in NetworkAdapters.IPAddressStringList)
