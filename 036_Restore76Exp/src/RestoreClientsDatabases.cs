@@ -37,6 +37,7 @@ namespace Restore76Exp
 
 			m_backupDirectory = backupDirectory;
 			m_mySQLBackupDirectory = backupDirectory;
+			m_msSQLBackupDirectory = backupDirectory;
 			m_userDatabases = userDatabases;
 			m_databaseRestoreHelper = new DatabaseRestoreHelper(m_dbServerInfo, m_userDatabases);
 
@@ -52,6 +53,8 @@ namespace Restore76Exp
 						string msSqlInstanceName = MSSQLServerHelper.GetInstanceName(msSqlConnection);
 						string unused = null;
 						MSSQLServerHelper.GetDataLocations(msSqlInstanceName, ref m_msSQLBackupDirectory, ref unused);
+						if (m_msSQLBackupDirectory == null)
+							m_msSQLBackupDirectory = backupDirectory;
 					}
 				}
 			}
