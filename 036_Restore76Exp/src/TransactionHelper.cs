@@ -196,7 +196,9 @@ namespace Restore76Exp
 			{
 				FileLog.AddRawLog("InplaceRestoreEngine::RollbackTransaction");
 				m_insertedClients.Clear();
+				m_insertedServerObjects.Clear();
 				m_insertedDomains.Clear();
+				m_domainsMailboxes.Clear();
 				m_mailListObjects.Clear();
 				m_databaseObjects.Clear();
 				m_env.db.rollbackTrans();
