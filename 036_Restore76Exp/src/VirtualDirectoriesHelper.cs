@@ -198,9 +198,6 @@ namespace Restore76Exp
 					}
 					XmlDocument vdirsXml = new XmlDocument();
 					processVDirs(vdirsXml, vhostVDirs, vhostName, "/");
-					// This clears every remaining vhost after one pass, so the loop runs only
-					// once, and any other vhost's vdirs are discarded.
-					m_currentDomainVDirs.Clear();
 				}
 			}
 			catch (Exception e)
