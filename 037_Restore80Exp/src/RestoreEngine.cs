@@ -193,7 +193,7 @@ namespace Restore80Exp
         #region Aliases DNS zone processing
         /// <summary>
         /// Every alias of the current domain gets one record per template taken from the parent
-        /// zone. An alias missing from m_aliasesDNSZones gives a null descriptor below.
+        /// zone. An alias missing from m_aliasesDNSZones is skipped.
         /// </summary>
         void fillDomainAliasDNSZones()
         {
@@ -219,12 +219,15 @@ namespace Restore80Exp
                         rec.m_id = "0";
                         rec.m_time_stamp = getDnsRecorTimeStamp();
 
+                        psabackup.ObjectDesc dnsZone_desc = (psabackup.ObjectDesc)m_aliasesDNSZones[aliasName];
+                        if (dnsZone_desc == null)
+                            continue;
+
                         psabackup.ObjectDesc rec_desc = createObjectDesc(rec);
                         // A record that fails to insert is skipped and is not linked to its zone.
                         if (!insert(rec_desc))
                             continue;
 
-                        psabackup.ObjectDesc dnsZone_desc = (psabackup.ObjectDesc)m_aliasesDNSZones[aliasName];
                         rec_desc.m_parents.Add(dnsZone_desc);
                         dnsZone_desc.m_childs.Add(rec_desc);
                     }
