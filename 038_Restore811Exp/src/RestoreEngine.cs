@@ -105,6 +105,7 @@ namespace Restore811Exp
 						{
 							refCurrentDomain = m_currentAlias;
 							((domain_alias)m_currentAlias.m_obj).m_dns_zone_id = domain_id;
+							m_currentDomainCOntainsDNSZone = true;
 						}
 						else
 						{
