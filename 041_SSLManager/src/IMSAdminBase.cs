@@ -30,7 +30,7 @@ namespace SSLManager
         Int32 EnumKeys(
             [In] IntPtr hMDHandle,
             [In, MarshalAs(UnmanagedType.LPWStr)] String pszMDPath,
-            [Out, MarshalAs(UnmanagedType.LPWStr)] String pszMDName,
+            [Out, MarshalAs(UnmanagedType.LPWStr)] StringBuilder pszMDName,
             [In] Int32 dwMDEnumObjectIndex);
 
         [PreserveSig]
@@ -202,7 +202,7 @@ namespace SSLManager
 
         [PreserveSig]
         Int32 EnumBackups(
-            [In, MarshalAs(UnmanagedType.LPWStr), Out] String pszMDBackupLocation,
+            [In, MarshalAs(UnmanagedType.LPWStr), Out] StringBuilder pszMDBackupLocation,
             [In, Out] ref Int32 pdwMDVersion,
             [In] IntPtr pftMDBackupTime,
             [In] Int32 dwMDEnumIndex);
