@@ -479,6 +479,7 @@ namespace TCPmailsrvprovider
 					if(m_folders[i].Length > 0)
 						if(m_folders[i][0] == '\"' || m_folders[i][0] =='\'')
 							if(m_folders[i][m_folders[i].Length - 1] == m_folders[i][0] && 
+								FolderName.Length == m_folders[i].Length - 2 &&
 								string.Compare(m_folders[i], 1, FolderName, 0,  m_folders[i].Length - 2, true) == 0
 								)
 								return i;
