@@ -197,6 +197,18 @@ namespace TCPmailsrvprovider
 				{
 					dataAscii = "PASS ****";
 				}
+				else if (dataAscii.StartsWith("AUTH ", StringComparison.OrdinalIgnoreCase))
+				{
+					dataAscii = "AUTH ****";
+				}
+				else
+				{
+					string[] words = dataAscii.Split(' ');
+					if (words.Length > 2 && string.Equals(words[1], "LOGIN", StringComparison.OrdinalIgnoreCase))
+					{
+						dataAscii = words[0] + " LOGIN ****";
+					}
+				}
 
 				MailLogger.Debug("Send data bytes: 0x", dataHex);
 				MailLogger.Debug("Send data ASCII:   ", dataAscii);
@@ -266,8 +278,15 @@ namespace TCPmailsrvprovider
 				}
 			}
 
-			this.ReadSocket(count);
-			i = this.ReadBytes(data, offset, count, Peek);
+			int rest = count == -1 ? count : c;
+			this.ReadSocket(rest);
+			if (Peek && rest != -1)
+			{
+				offset -= readed;
+				rest += readed;
+				readed = 0;
+			}
+			i = this.ReadBytes(data, offset, rest, Peek);
 			if (i<0)
 			{
 				i = 0;
