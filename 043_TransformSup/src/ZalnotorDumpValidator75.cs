@@ -276,10 +276,17 @@ namespace TransformSup
 									// A nameless subdomain is skipped with its whole subtree. An
 									// empty element has no end tag, so it is registered here;
 									// otherwise it is registered at its EndElement.
-									m_currentSubdomainName = getObjectName( c_subdomainNameAttrName, c_subdomainDisplayNameAttrName );
+									try
+									{
+										m_currentSubdomainName = getObjectName( c_subdomainNameAttrName, c_subdomainDisplayNameAttrName );
+									}
+									catch( InvalidOperationException )
+									{
+										m_currentSubdomainName = null;
+									}
 									if( m_currentSubdomainName == null || m_currentSubdomainName == string.Empty )
 									{
-										m_originalXmlReader.ReadOuterXml();
+										readElementXml();
 										break;
 									}
 									if( m_originalXmlReader.IsEmptyElement )
@@ -293,10 +300,10 @@ namespace TransformSup
 								case c_mailListNodeName:
 								case c_forwardingNodeName:
 									// Any of these children makes the current domain non-empty;
-									// ReadOuterXml skips their subtrees, which are not needed for
+									// readElementXml skips their subtrees, which are not needed for
 									// this pass.
 									m_isCurrentDomainEmpty = false;
-									m_originalXmlReader.ReadOuterXml();
+									readElementXml();
 									break;
 								case c_hostingNodeName:
 									m_isCurrentDomainEmpty = false;
@@ -492,7 +499,7 @@ namespace TransformSup
 		private void writeClientLimits()
 		{
 			if( m_clientLimits.ContainsKey( m_currentClientLogin ) )
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 			else
 				defaultWriteStartElement();
 		}
@@ -554,7 +561,7 @@ namespace TransformSup
 			// skip domain without name (domain name = <empty>.<empty> )
 			m_currentDomainName = getObjectName( c_domainNameAttrName, c_domainDisplayNameAttrName );
 			if( m_currentDomainName == null || m_currentDomainName == string.Empty )
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 			else
 			{			
 				m_currentDomainNameWithWWW = "www." + m_currentDomainName;
@@ -578,7 +585,7 @@ namespace TransformSup
 			m_currentAliasName = getObjectName( c_domainAliasNameAttrName, c_domainAliasDisplayNameAttrName );
 			// skip domain alias without name
 			if( m_currentAliasName == null || m_currentAliasName == string.Empty )
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 			else if( m_originalXmlReader.IsEmptyElement )
 				readEndDomainAlias();
 		}
@@ -613,7 +620,7 @@ namespace TransformSup
 
 			if( !m_firstDomainReaded ) return;
 
-			m_clientLimits.Add( m_currentClientLogin, m_originalXmlReader.ReadOuterXml() );
+			m_clientLimits.Add( m_currentClientLogin, readElementXml() );
 		}
 
 		/// <summary>
@@ -623,7 +630,7 @@ namespace TransformSup
 		protected virtual void readDomainLimits()
 		{
 			m_domainsWithoutLimits.Remove( m_currentDomainName );
-			m_domainsLimits.Add( m_currentDomainName, m_originalXmlReader.ReadOuterXml() );
+			m_domainsLimits.Add( m_currentDomainName, readElementXml() );
 		}
 
 		protected virtual void defaultWriteEndElement()
@@ -659,13 +666,13 @@ namespace TransformSup
 			if( m_deletingDomains.Contains( m_currentDomainName ) )
 			{
 				m_currentDomainName = null;
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 				return;
 			}
 
 			m_currentDomainName = getObjectName( c_domainNameAttrName, c_domainDisplayNameAttrName );
 			if( m_currentDomainName == null || m_currentDomainName == string.Empty )
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 			else
 			{
 				m_currentDomainNameWithWWW = "www." + m_currentDomainName;
@@ -703,7 +710,7 @@ namespace TransformSup
 			// skip deleted aliases
 			if( m_deletingAliases.Contains( m_currentAliasName ) )
 			{
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 				m_currentAliasName = null;
 			}
 			else
@@ -724,14 +731,28 @@ namespace TransformSup
 
 		protected virtual void writeDomainLimits()
 		{
-			m_originalXmlReader.ReadOuterXml();
+			readElementXml();
+		}
+
+		/// <summary>
+		/// Reads the current element whole and leaves the reader on its end, so that the main
+		/// loop's Read lands on the next node even when no whitespace follows.
+		/// </summary>
+		protected string readElementXml()
+		{
+			using( XmlReader subtree = m_originalXmlReader.ReadSubtree() )
+			{
+				subtree.Read();
+				return subtree.ReadOuterXml();
+			}
 		}
 
 		protected virtual bool writeStartDnsRecord()
 		{
 			bool result = false;
 			if( m_originalXmlReader.GetAttribute( c_dnsRecrdTypeAttrName ) == c_cnameDsnType && 
-				m_originalXmlReader.GetAttribute( c_dnsRecrdHostAttrName ) == m_currentDomainNameWithWWW )
+				( m_originalXmlReader.GetAttribute( c_dnsRecrdHostAttrName ) == m_currentDomainNameWithWWW ||
+				m_originalXmlReader.GetAttribute( c_dnsRecrdHostAttrName ) == m_currentDomainNameWithWWW + "." ) )
 			{
 				result = true;
 			}
