@@ -216,13 +216,15 @@ namespace TransformSup
             if (m_domainTemplate != null && nodeName == m_hostingTag && !m_domainTemplate.IsPhysicalHostingEnabled)
             {
                // Skipping the whole Hosting subtree leaves the reader on the following node, so a
-               // sibling element is handled here in its place; anything else (an end tag) ends
-               // processing without writing a start.
+               // sibling element is handled here in its place; an end tag is closed here, and
+               // anything else ends processing without writing a start.
                m_reader.ReadOuterXml();
                nodeName = m_reader.Name;
 
                if (m_reader.NodeType != XmlNodeType.Element)
                {
+                   if (m_reader.NodeType == XmlNodeType.EndElement)
+                       writeEndElement();
                    return;
                }
             }
@@ -472,6 +474,7 @@ namespace TransformSup
 						break;
 				}
 			} while(m_reader.MoveToNextAttribute());
+			m_reader.MoveToElement();
 		}
 		
 		private void writeClient()
@@ -567,6 +570,9 @@ namespace TransformSup
 					break;
 				case "maillist":
 					writeMailListDomainService();
+					break;
+				default:
+					m_writer.WriteAttributes(m_reader, true);
 					break;
 			}
 		}
