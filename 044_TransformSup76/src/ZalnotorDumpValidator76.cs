@@ -87,7 +87,7 @@ namespace TransformSup76
 
 			// Records are collected only while no real DnsZone has been seen for the current
 			// owner. Records read after a DnsZone element are left alone.
-			if (!m_currentDomainDnsZoneExists && !m_currentDomainAliasDnsZoneExists)
+			if ((m_currentAliasName == null) ? !m_currentDomainDnsZoneExists : !m_currentDomainAliasDnsZoneExists)
 			{
 				DnsRecord dnsRecord = (DnsRecord)readObject();
 				// The alias name takes precedence, so records inside an alias go to the alias's
@@ -189,7 +189,7 @@ namespace TransformSup76
 			// collected for the default zone when it was read.
 			if (m_currentDomainDnsZoneName == null)
 			{
-				m_originalXmlReader.ReadOuterXml();
+				readElementXml();
 				return false;
 			}
 			else
@@ -344,7 +344,10 @@ namespace TransformSup76
 			}
 
 			// Генерирация записи для обеспечения совместимости со старыми версиями Zalnotor-а
-			if (!isNeedWriteWWWCNameRecord && m_currentDomainContainsWWWPrefix)
+			if (!isNeedWriteWWWCNameRecord
+				&& dnsZone.name == m_currentDomainName
+				&& ((DomainInfo)m_domains[m_currentDomainName]).WWW
+				&& !m_currentDomainContainsWWWPrefix)
 			{
 				writeWWWCNameDNSRecord();
 			}
