@@ -69,6 +69,14 @@ namespace IISMigrTool.MigrationManagement.FtpService.FtpServers
 							m_domainName = serverComment;
 					}
 				}
+				catch (ArgumentException)
+				{
+					SortedList hosts = this.getHostHeaders();
+					if (hosts.Count > 0)
+						m_domainName = (string)hosts.GetKey(0);
+					else
+						m_domainName = serverComment;
+				}
 			}
 
 			return m_domainName;
