@@ -53,8 +53,8 @@ namespace ForeignMigratorCore
 
 			foreach( string libPath in libraries )
 			{
-				// Unlike the converters, a load error here propagates, leaving the list partly
-				// filled. Later calls use it as it is.
+				// Unlike the converters, a load error here propagates; GetNormalizer then drops the
+				// partly filled list, so that the next call reads it again.
 				System.Reflection.Assembly assembly = AssemblyLoader.LoadAssembly( libPath );
 				
 				Logger.Logger.Info(
@@ -92,7 +92,15 @@ namespace ForeignMigratorCore
 			// Normalizers are read lazily, on the first request only.
 			if( null == m_normalizers )
 			{
-				ReadNormalizers();
+				try
+				{
+					ReadNormalizers();
+				}
+				catch
+				{
+					m_normalizers = null;
+					throw;
+				}
 			}
 			
 			foreach( IDumpNormalizer normalizer in m_normalizers )
