@@ -100,7 +100,7 @@ namespace ForeignMigratorCore
 			}
 			catch (Exception e)
 			{
-				if (m_outStream != null)
+				if (m_outStream != null && m_tarArchive == null)
 				{
 					m_outStream.Close();
 					m_outStream = null;
