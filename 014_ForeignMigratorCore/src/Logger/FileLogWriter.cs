@@ -15,8 +15,9 @@ namespace ForeignMigratorCore.Logger
 			public FileLogWriter(string name, string fileName):base(name)
 			{
 				m_fileName=fileName;
-				// Creates the missing log directory up front so the first write does not fail.
-				if (!Directory.Exists(Path.GetDirectoryName(fileName)))
+				// Creates the missing log directory up front so the first write does not fail; a bare
+				// file name names none.
+				if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
 				{
 					FileUtils.CreateDirectory(Path.GetDirectoryName(fileName));
 				}
