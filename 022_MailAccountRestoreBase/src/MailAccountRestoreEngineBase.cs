@@ -907,6 +907,9 @@ namespace MailAccountRestoreBase
         {
             for (int inDomain = 0; inDomain < domains.Length; ++inDomain)
             {
+                // A stop stops the remaining domains too.
+                if (MailMigratorMng.WantBreakProcess())
+                    break;
                 // Domains excluded by a rollback are skipped, and each domain gets its own manager
                 // and history step.
                 if (MailMigratorParameters.GetMailMigratorParameters(dumpDesc).CanProcessDomain(domains[inDomain].DomainName))
