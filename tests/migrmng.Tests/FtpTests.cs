@@ -79,6 +79,38 @@ namespace migrmng.Tests
 			}
 		}
 
+		/// <summary>
+		/// A domain with no users is written as an empty element: the restore reads it alone and
+		/// goes on with the next domain and its user.
+		/// </summary>
+		[Fact]
+		public void DumpReadsAnEmptyDomainApartFromTheNext()
+		{
+			ForeignMigratorCore.DumpDescription desc = new ForeignMigratorCore.DumpDescription();
+			desc.m_RemoteNativeDumpDirectory = desc.m_LocalTransformedDumpDirectory = Migrmng.NewDumpDirectory();
+			FTPMigrMng.FtpDumper dumper = new FTPMigrMng.FtpDumper(desc);
+			dumper.BeginDump(true);
+			foreach (string name in new string[] { "empty.test", "full.test" })
+			{
+				FTPMigrMng.FtpDomain domain = new FTPMigrMng.FtpDomain(name);
+				if (name == "full.test")
+					domain.FtpUsers.Add(new FTPMigrMng.FtpUser("carol", "carol-pw"));
+				dumper.BeginBackupDomain(domain);
+				dumper.EndBackupDomain(domain, false);
+			}
+			dumper.EndDump();
+
+			dumper.BeginRestore();
+			FTPMigrMng.FtpDomain first = dumper.NextDomain();
+			FTPMigrMng.FtpDomain second = dumper.NextDomain();
+			Assert.Null(dumper.NextDomain());
+			dumper.EndRestore();
+			Assert.Equal("empty.test", first.DomainName);
+			Assert.Equal(0, first.FtpUsers.Count);
+			Assert.Equal("full.test", second.DomainName);
+			Assert.Equal("carol", second.FtpUsers[0].Name);
+		}
+
 		private static string start()
 		{
 			cleanup();
