@@ -112,6 +112,34 @@ namespace migrmng.Tests
 			Assert.Equal("192.0.2.2", ((ARecord)zone.GetDnsRecord(1)).IPAddress.ToString());
 		}
 
+		/// <summary>
+		/// A zone with no records is written as an empty element (its backup failed, say): it is
+		/// read alone, and the next zone keeps its own records.
+		/// </summary>
+		[Fact]
+		public void EmptyZoneInTheDumpIsReadApartFromTheNext()
+		{
+			ForeignMigratorCore.DumpDescription desc = new ForeignMigratorCore.DumpDescription();
+			desc.m_RemoteNativeDumpDirectory = desc.m_LocalTransformedDumpDirectory = Migrmng.NewDumpDirectory();
+			DnsZone full = new DnsZone("full.example");
+			full.AddDnsRecord(DnsStringReader.DnsRecordFromStdString("www.full.example. 3600 IN A 192.0.2.1"));
+			DnsDumper dumper = new DnsDumper(desc);
+			dumper.BeginDump(true);
+			dumper.DumpDnsZone(new DnsZone("empty.example"));
+			dumper.DumpDnsZone(full);
+			dumper.EndDump();
+
+			dumper.BeginRestore();
+			DnsZone first = dumper.NextDnsZone();
+			DnsZone second = dumper.NextDnsZone();
+			Assert.Null(dumper.NextDnsZone());
+			dumper.EndRestore();
+			Assert.Equal("empty.example", first.Name);
+			Assert.Equal(0, first.RecordsCount);
+			Assert.Equal("full.example", second.Name);
+			Assert.Equal(1, second.RecordsCount);
+		}
+
 		private static string normalize(string line)
 		{
 			return string.Join(" ", line.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
