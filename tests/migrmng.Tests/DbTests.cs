@@ -84,6 +84,37 @@ namespace migrmng.Tests
 		}
 
 		/// <summary>
+		/// A restore under a longer name than the dumped one: the dump's CREATE DATABASE and USE
+		/// statements grow to fit the name, and the copy holds every row.
+		/// </summary>
+		[Fact]
+		public void RestoreUnderALongerNameKeepsTheDumpWhole()
+		{
+			ForeignMigratorCore.Replication.ReplicatorParams replicatorParams = new ForeignMigratorCore.Replication.ReplicatorParams();
+			replicatorParams.dataBaseName = "srcshop";
+			replicatorParams.dataBaseType = "mysql";
+			replicatorParams.dbHostName = "127.0.0.1";
+			replicatorParams.dbConnectionPort = "3306";
+			replicatorParams.dbUserLogin = "srcadmin";
+			replicatorParams.dbUserPassword = "srcadmin-pw";
+			replicatorParams.backupFileName = Path.Combine(Migrmng.NewDumpDirectory(), "srcshop.mysql.sql");
+			replicatorParams.customParameters = new System.Collections.Hashtable();
+			replicatorParams.customParameters["MySqlBinDir"] = "/usr/bin";
+			try
+			{
+				new ForeignMigratorCore.Replication.DbReplicationManager(replicatorParams).BackupDataBase(false, false);
+				replicatorParams.dataBaseNameForRestore = "srcshop_restored";
+				new ForeignMigratorCore.Replication.DbReplicationManager(replicatorParams).RestoreDataBase();
+				Assert.Equal("3", sql("SELECT COUNT(*) FROM srcshop_restored.orders"));
+			}
+			finally
+			{
+				sql("DROP DATABASE IF EXISTS srcshop_restored");
+				restoreSource();
+			}
+		}
+
+		/// <summary>
 		/// The rows and the user (with its own password) are on the server, and the panel has the
 		/// database with its user under the mapped domain.
 		/// </summary>
