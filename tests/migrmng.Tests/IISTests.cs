@@ -108,6 +108,9 @@ namespace migrmng.Tests
 			run(0, dump, "--backup", "--preserve-dump");
 			string native = Path.Combine(dump, "Main", "NativeDump");
 			Assert.Contains("structure.xml", tar("tzf", Path.Combine(native, "objects", "structure.tgz")));
+			// Each site's virtual directories point into its own folder of the archive, also when
+			// another site follows it.
+			Assert.Contains("DataPath=\"example.test/ROOT/docs\"", tar("xzOf", Path.Combine(native, "objects", "structure.tgz")));
 			// The mapping names the folder the site's archive really holds.
 			Assert.Contains("<domain_httpdocs>example.test/ROOT</domain_httpdocs>", tar("xzOf", Path.Combine(native, "hosting service", "mapping.tgz")));
 			string site = tar("tzf", Path.Combine(native, "hosting service", "example.test.tgz"));
