@@ -14,13 +14,12 @@ namespace migrmng.Tests
 	{
 		private readonly string m_dir = Migrmng.NewDumpDirectory();
 
-		private XmlDocument validate(string structure)
+		private XmlDocument validate(string structure, bool oneElementALine = true)
 		{
 			MigratorConfig.LocaleDirectory = Path.Combine(Migrmng.Pmm, "locale");
 			string file = Path.Combine(m_dir, "structure.xml");
-			// One element a line, as dump76.xsl writes it: the validator's reader relies on the
-			// whitespace between elements after it skips one.
-			File.WriteAllText(file, structure.Replace("><", ">\n<"));
+			// One element a line, as dump76.xsl writes it; the template merge writes no whitespace.
+			File.WriteAllText(file, oneElementALine ? structure.Replace("><", ">\n<") : structure);
 			new ZalnotorDumpValidator76(file).Validate();
 			XmlDocument doc = new XmlDocument();
 			doc.Load(file);
@@ -69,6 +68,24 @@ namespace migrmng.Tests
 			// The limits come first in their owner, where the restore expects them.
 			Assert.Equal("ClientLimit", doc.SelectSingleNode("//Client[@login='d']/*[1]").Name);
 			Assert.Equal("DomainLimit", doc.SelectSingleNode("//Domain[@dom_name='b.com']/*[1]").Name);
+		}
+
+		/// <summary>
+		/// With no whitespace between the elements, the limits element that the validator reads
+		/// whole does not take the next element with it: the alias still clashes with the empty
+		/// domain, which goes.
+		/// </summary>
+		[Fact]
+		public void ElementsAfterALimitsElementCountWithoutWhitespace()
+		{
+			XmlDocument doc = validate(
+				"<dump><Client login='c'><Domain dom_name='a.com' displayName='a.com'><Hosting/><DomainLimit max_box='2'/>" +
+				"<DomainAlias name='x.org'/></Domain><Domain dom_name='x.org' displayName='x.org'/>" +
+				"<Domain dom_name='b.com' displayName='b.com'><Hosting/></Domain></Client></dump>", false);
+
+			Assert.Equal("a.com,b.com", names(doc, "//Domain/@dom_name"));
+			Assert.Equal("x.org", names(doc, "//DomainAlias/@name"));
+			Assert.Equal("2", names(doc, "//Domain[@dom_name='a.com']/DomainLimit/@max_box"));
 		}
 	}
 }
