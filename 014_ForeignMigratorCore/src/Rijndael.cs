@@ -446,12 +446,12 @@ namespace ForeignMigratorCore
       for (int i = 0; i < nEncodedLen / 32; i++)
           decrypt(bufBytes, i * 32);
 
-      uint num3 = bufBytes[0];
-      num3 |= ((uint) bufBytes[1]) << 8;
-      num3 |= ((uint) bufBytes[2]) << 0x10;
-      num3 |= ((uint) bufBytes[3]) << 0x18;
-      byte[] dest = new byte[num3];
-      Array.Copy(bufBytes, 4, dest, 0, (int) num3);
+      uint dataLength = bufBytes[0];
+      dataLength |= ((uint) bufBytes[1]) << 8;
+      dataLength |= ((uint) bufBytes[2]) << 0x10;
+      dataLength |= ((uint) bufBytes[3]) << 0x18;
+      byte[] dest = new byte[dataLength];
+      Array.Copy(bufBytes, 4, dest, 0, (int) dataLength);
 
       return dest;
     }
