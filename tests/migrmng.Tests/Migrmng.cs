@@ -17,7 +17,7 @@ namespace migrmng.Tests
 		/// The in-place before-restore command, as App.Main names it.
 		/// </summary>
 		public static readonly string BeforeRestoreCommand = System.Text.RegularExpressions.Regex.Match(
-			File.ReadAllText(Path.Combine(Root, "031_migrmng", "src", "migrmng", "App.cs")), "\"(--beforerestoreto[a-z]+)\"").Groups[1].Value;
+			File.ReadAllText(Path.Combine(Root, "migrmng", "src", "migrmng", "App.cs")), "\"(--beforerestoreto[a-z]+)\"").Groups[1].Value;
 
 		public static int Run(out string output, params string[] args)
 		{
