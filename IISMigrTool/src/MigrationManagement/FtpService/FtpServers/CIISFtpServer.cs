@@ -50,7 +50,7 @@ namespace IISMigrTool.MigrationManagement.FtpService.FtpServers
 							m_domainName = serverComment;
 					}
 				}
-				catch (realdev.net.idna.IDNAException)
+				catch (Exception exc) when (exc is realdev.net.idna.IDNAException || exc is ArgumentException)
 				{
 					try 
 					{
@@ -68,14 +68,6 @@ namespace IISMigrTool.MigrationManagement.FtpService.FtpServers
 						else
 							m_domainName = serverComment;
 					}
-				}
-				catch (ArgumentException)
-				{
-					SortedList hosts = this.getHostHeaders();
-					if (hosts.Count > 0)
-						m_domainName = (string)hosts.GetKey(0);
-					else
-						m_domainName = serverComment;
 				}
 			}
 

@@ -75,7 +75,7 @@ namespace IISMigrTool.MigrationManagement.WebService.WebServers
 				m_domainName = serverComment; // looks like parked domain
 			}
 		} 
-		catch(realdev.net.idna.IDNAException) {
+		catch(Exception exc) when (exc is realdev.net.idna.IDNAException || exc is ArgumentException) {
 			try
 			{ 
 			SortedList hostHeaders = getHostHeaders();
@@ -92,13 +92,6 @@ namespace IISMigrTool.MigrationManagement.WebService.WebServers
 			else
 				m_domainName = serverComment;
 			}
-		}
-		catch(ArgumentException) {
-			SortedList hostHeaders = getHostHeaders();
-			if(hostHeaders.Count > 0)
-				m_domainName = (string)hostHeaders.GetKey(0);
-			else
-				m_domainName = serverComment;
 		}
 		}
 		
