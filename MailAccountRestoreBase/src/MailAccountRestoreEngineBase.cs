@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using System.IO;
-using System.Security.Cryptography;
-using System.Text;
 using MailMsgMigrMng;
 using Translator = MailMsgMigrMng.Translator;
 using Microsoft.Win32;
@@ -162,21 +160,6 @@ namespace MailAccountRestoreBase
         #endregion
         #region constants
         protected const string DEFAULT_PWD = @"MailPassword";
-
-        private static string generateClientPassword()
-        {
-            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
-            RandomNumberGenerator rng = RandomNumberGenerator.Create();
-            StringBuilder sb = new StringBuilder();
-            byte[] b = new byte[1];
-            while (sb.Length < DEFAULT_PWD.Length)
-            {
-                rng.GetBytes(b);
-                if (b[0] < 256 - 256 % chars.Length)
-                    sb.Append(chars[b[0] % chars.Length]);
-            }
-            return sb.ToString();
-        }
         #endregion
         #region features
         protected override string doGetMailAccountsFromZalnotor(string ClientAccount)
@@ -446,7 +429,7 @@ namespace MailAccountRestoreBase
                         if (! eng.SetMailClientAccount(ObjectMigrationStage.Init, zalnotorClient))
                         {
                             MailLogger.Debug(string.Format("Set client failed. Try to create it.", zalnotorClient));
-                            string clientPwd = generateClientPassword();
+                            string clientPwd = GenerateAccountPassword();
                             if (!eng.SetNewMailClient(ObjectMigrationStage.Init, zalnotorClient, clientPwd, zalnotorClient))
                             {
                                 throw new Exception(string.Format("Restore engine set client '{0}' failed!", zalnotorClient));

@@ -201,7 +201,7 @@ namespace SolveTo
 			}
 		}
 
-		private static string GenerateAccountPassword()
+		protected static string GenerateAccountPassword()
 		{
 			const string PasswordChars = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
 			StringBuilder result = new StringBuilder();
