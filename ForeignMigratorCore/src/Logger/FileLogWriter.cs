@@ -17,9 +17,10 @@ namespace ForeignMigratorCore.Logger
 				m_fileName=fileName;
 				// Creates the missing log directory up front so the first write does not fail; a bare
 				// file name names none.
-				if (!string.IsNullOrEmpty(Path.GetDirectoryName(fileName)) && !Directory.Exists(Path.GetDirectoryName(fileName)))
+				string dir = Path.GetDirectoryName(fileName);
+				if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
 				{
-					FileUtils.CreateDirectory(Path.GetDirectoryName(fileName));
+					FileUtils.CreateDirectory(dir);
 				}
 			}
 		#endregion ctor
