@@ -19,6 +19,9 @@ namespace SSLManager
 
 		public void GetDomainCertificate(string domainId, out string certificate, out string privateKey)
 		{
+			// Mono's COM activation aborts the runtime where ole32 is missing instead of throwing.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+				throw new PlatformNotSupportedException("The IIS metabase is reached through COM, only on Windows.");
 			IMSAdminBase adminBase = (IMSAdminBase)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid(METABASE.CLSID_MSAdminBase), true));
 			IntPtr handle;
 			Marshal.ThrowExceptionForHR(adminBase.OpenKey(new IntPtr(METABASE.METADATA_MASTER_ROOT_HANDLE), "/LM/W3SVC/" + domainId, METABASE.METADATA_PERMISSION_READ, 10000, out handle));
