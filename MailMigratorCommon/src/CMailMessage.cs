@@ -2,6 +2,7 @@ using System;
 
 using System.IO;
 using System.Xml;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
@@ -53,6 +54,7 @@ namespace MailMigratorCommon
                     mem.Position = 0;
                     InflaterInputStream inflate = new InflaterInputStream (mem);
                     BinaryFormatter formatter = new BinaryFormatter ();
+                    formatter.Binder = new MessageBinder ();
                     Message = (CMailMessage)formatter.Deserialize (inflate);
                 }
                 else if (XmlReader.Name==Node_MessageFile)
@@ -63,6 +65,7 @@ namespace MailMigratorCommon
                     using (System.IO.FileStream FStream = new FileStream (FileName, FileMode.Open))
                     {
                         BinaryFormatter Formatter = new BinaryFormatter ();
+                        Formatter.Binder = new MessageBinder ();
                         InflaterInputStream InflaterStr = new InflaterInputStream (FStream);
                         System.IO.MemoryStream MStream = new MemoryStream();
                         byte[] Buffer = new byte[1024];
@@ -136,6 +139,20 @@ namespace MailMigratorCommon
 				FileName = FileName.Substring (StartDirectory.Length+1, FileName.Length-StartDirectory.Length-1);
 			XmlWriter.WriteElementString (Node_MessageFile, FileName);
 		}// public static void WriteMailMessageToFile (CMailMessage MailMessage, XmlWriter XmlWriter, string FileName, string StartDirectory)
+
+		/// <summary>
+		/// Lets a dump build messages and the parts they hold, and no other type that it names.
+		/// </summary>
+		private class MessageBinder : SerializationBinder
+		{
+			public override Type BindToType (string assemblyName, string typeName)
+			{
+				Type type = Type.GetType (typeName+", "+assemblyName);
+				if ((type!=null)&&(typeof (CMailMessage).IsAssignableFrom (type)||(type==typeof (MemoryStream))))
+					return type;
+				throw new SerializationException (String.Format ("The message data names the type '{0}', which is not part of a message", typeName));
+			}
+		}// private class MessageBinder : SerializationBinder
 		#endregion
 
 		#region Constructors

@@ -3,6 +3,7 @@ using System.Xml;
 using System.IO;
 using System.Resources;
 using ICSharpCode.SharpZipLib.Zip;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System.Runtime.Serialization.Formatters;
@@ -49,6 +50,7 @@ namespace MailMsgMigrMng
 					// Inflate serialized object
 					InflaterInputStream inflaterSt = new InflaterInputStream( objStream);
 					BinaryFormatter binFormatter = new BinaryFormatter();
+					binFormatter.Binder = new MessageBinder();
 
 					// Deserialize it
 					RetValue = (CMailMessage)binFormatter.Deserialize( inflaterSt);
@@ -66,6 +68,7 @@ namespace MailMsgMigrMng
 					using( FileStream objStream = new FileStream( FileName, System.IO.FileMode.Open))
 					{
 						BinaryFormatter binFormatter = new BinaryFormatter();
+						binFormatter.Binder = new MessageBinder();
 
 						// Read all bytes
 						InflaterInputStream inflaterSt = new InflaterInputStream( objStream);
@@ -325,8 +328,23 @@ namespace MailMsgMigrMng
 			using( FileStream fileSt = new FileStream(fileName, System.IO.FileMode.Open))
 			{
 				BinaryFormatter binFormatter = new BinaryFormatter();
+				binFormatter.Binder = new MessageBinder();
 				CMailMessage retMessage = (CMailMessage)binFormatter.Deserialize( fileSt);
 				return retMessage;
+			}
+		}
+
+		/// <summary>
+		/// Lets a dump build messages and the parts they hold, and no other type that it names.
+		/// </summary>
+		private class MessageBinder : SerializationBinder
+		{
+			public override Type BindToType( string assemblyName, string typeName)
+			{
+				Type type = Type.GetType( typeName + ", " + assemblyName);
+				if( type != null && ( typeof( CMailMessage).IsAssignableFrom( type) || type == typeof( CIMAP4MailMessageFlags) || type == typeof( MemoryStream)))
+					return type;
+				throw new SerializationException( string.Format( "The message data names the type '{0}', which is not part of a message", typeName));
 			}
 		}
 		#endregion
