@@ -20,7 +20,7 @@ namespace Legacy.Advapi32
 
 		/// <summary>
 		/// lpStartupInfo must point to a STARTUPINFO block the caller has marshalled; lpProcessInfo
-		/// receives a pointer, not a filled structure.
+		/// must point to a PROCESS_INFORMATION block the caller has allocated, which the call fills.
 		/// </summary>
 		[DllImport("advapi32.dll", EntryPoint = "CreateProcessWithLogonW", SetLastError=true, CharSet = CharSet.Unicode)]
 		public static extern bool CreateProcessWithLogon(
@@ -34,7 +34,7 @@ namespace Legacy.Advapi32
 			IntPtr lpEnvironment,
 			string lpCurrentDirectory,
 			IntPtr lpStartupInfo, // Use StartupInfo struct manually instead of out -- the doc is wrong.
-			out IntPtr lpProcessInfo // same as above
+			IntPtr lpProcessInfo // same as above
 			);
 	}
 
