@@ -618,14 +618,15 @@ namespace MDaemonmailsrvprovider
 			foreach (string dir in dirs)
 			{
 				// A direct child of the root, or any folder named "inbox" at any depth, restarts
-				// the path under INBOX instead of nesting below the current imapPath.
-				if (imapPath == null || string.Compare(Path.GetFileName(dir), "inbox", true) == 0)
+				// the path under INBOX instead of nesting below the current imapPath. The folder
+				// name is the directory's without its ".IMAP".
+				if (imapPath == null || string.Compare(Path.GetFileNameWithoutExtension(dir), "inbox", true) == 0)
 				{
-					loadMessages(MailAccount, Path.Combine("INBOX", Path.GetFileName(dir)), Dumper, dir, ref msgCount, ref errCount);
+					loadMessages(MailAccount, Path.Combine("INBOX", Path.GetFileNameWithoutExtension(dir)), Dumper, dir, ref msgCount, ref errCount);
 				}
 				else
 				{
-					loadMessages(MailAccount, Path.Combine(imapPath, Path.GetFileName(dir)), Dumper, dir, ref msgCount, ref errCount);
+					loadMessages(MailAccount, Path.Combine(imapPath, Path.GetFileNameWithoutExtension(dir)), Dumper, dir, ref msgCount, ref errCount);
 				}
 			}			
 		}
