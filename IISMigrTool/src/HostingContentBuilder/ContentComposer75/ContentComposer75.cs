@@ -146,13 +146,13 @@ namespace IISMigrTool.HostingContentBuilder.ContentComposer75
 					PrepareWebVirtualDirContent( iisWebVirtualDir, hostingServiceBackup );
 				}
 
-				// The network connection is released before Backup runs.
+				hostingServiceBackup.Backup();
+
+				// The network connection is released once Backup has read the content.
 				if( null != _remoteWinConnection )
 				{
 					_remoteWinConnection.CancelNetworkConnection();
 				}
-
-				hostingServiceBackup.Backup();
 			}
 		}
 
