@@ -105,6 +105,14 @@ namespace CrossSysAgentSup
 				throw new ArgumentNullException("remotePath");
 			}
 			Logger.Logger.Debug(string.Format("UnixRemoteFileSystem::DeleteDirectory ({0}), recursive ({1})", remotePath, recursive));
+			if (!recursive)
+			{
+				// Like Directory.Delete: without recursive only an empty directory goes.
+				ArrayList files, dirs;
+				GetDirectoryFiles(remotePath, out files, out dirs);
+				if (files.Count + dirs.Count > 0)
+					throw new IOException(string.Format("UnixRemoteFileSystem::DeleteDirectory directory ({0}) is not empty", remotePath));
+			}
 			RemoveDirectory(remotePath);
 			Logger.Logger.Debug("UnixRemoteFileSystem::DeleteDirectory finished");
 			return;
