@@ -130,7 +130,7 @@ namespace DbMigrMng
             checkBackupAlreadyStart();
             m_xml = getXmlDump(getMainDumpFile());
             // A new node is always appended; backing up the same name twice leaves two entries,
-            // and restore takes the first match.
+            // and restore takes the last, newest match.
             m_dbnode = m_xml.CreateNode(CDumper.XmlElement_Database, m_xml.GetRoot());
             m_xml.AddAttribute(m_dbnode, CDumper.XmlAtribute_Name, provider.DatabaseName);
             m_xml.AddAttribute(m_dbnode, CDumper.XmlAtribute_Type, provider.DBType.ToString());
@@ -173,7 +173,7 @@ namespace DbMigrMng
             XmlNodeList lst = xml.SelectNodes(string.Format("{0}/{1}[@{2}]", CDumper.XmlElement_Databases, CDumper.XmlElement_Database, CDumper.XmlAtribute_Name));
             if (lst != null && lst.Count > 0 )
             {
-                for (int i = 0; i < lst.Count; i++)
+                for (int i = lst.Count - 1; i >= 0; i--)
                 {
                     // Names match without regard to case: "Shop" finds "shop".
                     if (lst[i].Attributes[CDumper.XmlAtribute_Name].Value.ToLower() == dbName.ToLower())
