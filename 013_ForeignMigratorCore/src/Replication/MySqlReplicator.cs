@@ -266,7 +266,7 @@ namespace ForeignMigratorCore.Replication
 
         /// <summary>
         /// When the restore name differs, the dump's CREATE DATABASE and USE statements are
-        /// rewritten in place in the file before mysql runs it.
+        /// rewritten in the file before mysql runs it: in place, or through a copy for a longer name.
         /// </summary>
         private void checkBackupDatabaseName()
         {
@@ -287,14 +287,53 @@ namespace ForeignMigratorCore.Replication
                                                out useDbStatement,
                                                out useDbPosition);
 
+                    string createDbOriginStatement = createDbStatement;
+                    string useDbOriginStatement    = useDbStatement;
                     createDbStatement = modifySqlStatement(createDbStatement);
                     useDbStatement    = modifySqlStatement(useDbStatement);
-                    writeModifiedSqlStatments(createDbStatement,
-                                              createDbPosition,
-                                              useDbStatement,
-                                              useDbPosition);
+                    if (DataBaseNameForRestore.Length > DataBaseName.Length)
+                        rewriteSqlStatements(createDbOriginStatement, createDbStatement, createDbPosition,
+                                             useDbOriginStatement, useDbStatement, useDbPosition);
+                    else
+                        writeModifiedSqlStatments(createDbStatement,
+                                                  createDbPosition,
+                                                  useDbStatement,
+                                                  useDbPosition);
                 }
             }
+        }
+
+        /// <summary>
+        /// For a longer name the dump is copied into a temp file with the new statements in place
+        /// of the old ones, and the copy replaces the dump.
+        /// </summary>
+        private void rewriteSqlStatements(string createDbOriginStatement, string createDbStatement, long createDbPosition,
+                                          string useDbOriginStatement, string useDbStatement, long useDbPosition)
+        {
+            int afterCreate = (int)createDbPosition + System.Text.Encoding.UTF8.GetByteCount(createDbOriginStatement);
+            int afterUse    = (int)useDbPosition + System.Text.Encoding.UTF8.GetByteCount(useDbOriginStatement);
+            if (createDbPosition < 0 || useDbPosition < afterCreate)
+                throw new ArgumentException("useDbStatement");
+            string tempFileName = BackupFileName + ".tmp";
+            using (FileStream source = new FileStream(BackupFileName,FileMode.Open,FileAccess.Read,FileShare.None))
+            {
+                using (FileStream target = new FileStream(tempFileName,FileMode.Create,FileAccess.Write,FileShare.None))
+                {
+                    // Only the head up to the USE statement is held in memory; the rest is copied.
+                    byte[] head = new byte[afterUse];
+                    if (source.Read(head,0,afterUse) != afterUse)
+                        throw new ArgumentException("useDbStatement");
+                    byte[] createBytes = System.Text.Encoding.UTF8.GetBytes(createDbStatement);
+                    byte[] useBytes    = System.Text.Encoding.UTF8.GetBytes(useDbStatement);
+                    target.Write(head,0,(int)createDbPosition);
+                    target.Write(createBytes,0,createBytes.Length);
+                    target.Write(head,afterCreate,(int)useDbPosition - afterCreate);
+                    target.Write(useBytes,0,useBytes.Length);
+                    source.CopyTo(target);
+                }
+            }
+            File.Delete(BackupFileName);
+            File.Move(tempFileName,BackupFileName);
         }
 
         /// <summary>
@@ -424,8 +463,8 @@ namespace ForeignMigratorCore.Replication
        
         /// <summary>
         /// Pads with one ';' for each character that the new name is shorter, so the old bytes are
-        /// fully covered, e.g. "shop" to "ab" adds ";;". A longer new name would overwrite the
-        /// bytes that follow.
+        /// fully covered, e.g. "shop" to "ab" adds ";;". A longer new name makes the statements
+        /// longer, so the dump is rewritten to fit them.
         /// </summary>
         private string modifySqlStatement(string createDbStatement)
         {
